@@ -1,0 +1,263 @@
+using DnsmasqWebUI.Components.Shared;
+using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
+using Microsoft.AspNetCore.Components;
+
+namespace DnsmasqWebUI.Components.EffectiveConfig;
+
+/// <summary>
+/// Renders at most one state for an option, checked in priority order: capability-disabled, then
+/// read-only, then editable. Nothing is rendered when none of these apply, for example when
+/// ShowEditableBadge is false on an editable option.
+/// </summary>
+public class OptionStateBadge : ComponentBase
+{
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    {
+#pragma warning disable 219, 612, 618
+        // A disabled capability outranks every other state, so an option that is both disabled and
+        // read-only shows only "disabled", with the reason as its tooltip.
+        if (IsCapabilityDisabled)
+        {
+            __builder.OpenComponent<StatusBadge>(0);
+            __builder.AddComponentParameter(1, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ReadOnly));
+            __builder.AddComponentParameter(2, "Text", "disabled");
+            __builder.AddComponentParameter(3, "Title", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(CapabilityDisabledReason));
+            __builder.AddComponentParameter(4, "Class", "status-badge-inline");
+            __builder.CloseComponent();
+            return;
+        }
+
+        // Checked before the editable branch, so a read-only source never shows edit controls even
+        // if ShowEditableBadge is true.
+        if (Source?.IsReadOnly == true)
+        {
+            var readonlyTitle = Source?.GetReadOnlyTooltip();
+            // The clickable read-only badge needs the cascaded Ui to open and close the popover.
+            // Without Ui, or when not interactive, it falls back to a plain badge with only the
+            // tooltip.
+            if (IsInteractive && Ui != null)
+            {
+                __builder.OpenComponent<StatusBadge>(5);
+                __builder.AddComponentParameter(6, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ReadOnly));
+                __builder.AddComponentParameter(7, "Text", "readonly");
+                __builder.AddComponentParameter(8, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                // AnchorId becomes the element id, and the click handler passes the same id,
+                // presumably so the popover can anchor to this badge. An empty AnchorId gives an
+                // empty id.
+                __builder.AddComponentParameter(9, "Id", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(AnchorId));
+                __builder.AddComponentParameter(10, "Title", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(readonlyTitle));
+                __builder.AddComponentParameter(11, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnReadonlyClick)));
+                // Leaving the badge schedules the popover close instead of closing it at once.
+                // This lets the pointer move from the badge into the popover.
+                __builder.AddComponentParameter(12, "OnMouseLeave", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnReadonlyMouseLeave)));
+                __builder.AddComponentParameter(13, "Class", "status-badge-inline");
+                __builder.CloseComponent();
+                return;
+            }
+
+            __builder.OpenComponent<StatusBadge>(14);
+            __builder.AddComponentParameter(15, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ReadOnly));
+            __builder.AddComponentParameter(16, "Text", "readonly");
+            __builder.AddComponentParameter(17, "Title", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(readonlyTitle));
+            __builder.AddComponentParameter(18, "Class", "status-badge-inline");
+            __builder.CloseComponent();
+            return;
+        }
+
+        if (ShowEditableBadge)
+        {
+            // EditableAsButton defaults to true. When false, a static "editable" label is shown
+            // with no click handling and no pending state.
+            if (EditableAsButton)
+            {
+                // While this field's editor is open, the single badge is replaced by the ok and
+                // cancel actions, plus revert when a change is pending. They are wrapped in one
+                // inline span.
+                if (IsActiveEditor)
+                {
+                    __builder.OpenElement(19, "span");
+                    __builder.AddAttribute(20, "class", "status-badge-inline");
+                    __builder.OpenComponent<StatusBadge>(21);
+                    __builder.AddComponentParameter(22, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ActionOk));
+                    __builder.AddComponentParameter(23, "Text", "ok");
+                    __builder.AddComponentParameter(24, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    __builder.AddComponentParameter(25, "Title", "Apply this field change");
+                    __builder.AddComponentParameter(26, "AriaLabel", "Apply change");
+                    // Stopping blur on mousedown keeps the editor input focused, so a blur handler
+                    // does not close the editor before the click reaches OnClick.
+                    __builder.AddComponentParameter(27, "PreventBlurOnMouseDown", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    __builder.AddComponentParameter(28, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnConfirmClick)));
+                    __builder.CloseComponent();
+                    __builder.AddMarkupContent(29, "\n                ");
+                    __builder.OpenComponent<StatusBadge>(30);
+                    __builder.AddComponentParameter(31, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ActionCancel));
+                    __builder.AddComponentParameter(32, "Text", "cancel");
+                    __builder.AddComponentParameter(33, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    __builder.AddComponentParameter(34, "Title", "Discard in-progress edits for this field");
+                    __builder.AddComponentParameter(35, "AriaLabel", "Cancel edit");
+                    __builder.AddComponentParameter(36, "PreventBlurOnMouseDown", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    __builder.AddComponentParameter(37, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnCancelClick)));
+                    __builder.CloseComponent();
+                    // Revert only makes sense when a pending change exists to remove, so it is
+                    // hidden otherwise.
+                    if (HasPendingChange)
+                    {
+                        __builder.OpenComponent<StatusBadge>(38);
+                        __builder.AddComponentParameter(39, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ActionRevert));
+                        __builder.AddComponentParameter(40, "Text", "revert");
+                        __builder.AddComponentParameter(41, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                        __builder.AddComponentParameter(42, "Title", "Remove this field from pending changes");
+                        __builder.AddComponentParameter(43, "AriaLabel", "Revert pending change");
+                        __builder.AddComponentParameter(44, "PreventBlurOnMouseDown", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                        __builder.AddComponentParameter(45, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnRevertClick)));
+                        __builder.CloseComponent();
+                    }
+                    __builder.CloseElement();
+                }
+                else
+                {
+                    __builder.OpenComponent<StatusBadge>(46);
+                    // Kind, Text and Title all switch on HasPendingChange together. Keep them in
+                    // step so the badge never shows a mixed state.
+                    __builder.AddComponentParameter(47, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(HasPendingChange ? StatusBadgeKind.Pending : StatusBadgeKind.Editable));
+                    __builder.AddComponentParameter(48, "Text", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(HasPendingChange ? "pending" : "editable"));
+                    __builder.AddComponentParameter(49, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    __builder.AddComponentParameter(50, "Title", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(HasPendingChange ? "Pending change" : "Edit this field"));
+                    __builder.AddComponentParameter(51, "AriaLabel", "Edit");
+                    __builder.AddComponentParameter(52, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnEditableClick)));
+                    __builder.AddComponentParameter(53, "Class", "status-badge-inline");
+                    __builder.CloseComponent();
+                }
+            }
+            else
+            {
+                __builder.OpenComponent<StatusBadge>(54);
+                __builder.AddComponentParameter(55, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.Editable));
+                __builder.AddComponentParameter(56, "Text", "editable");
+                __builder.AddComponentParameter(57, "Class", "status-badge-inline");
+                __builder.CloseComponent();
+            }
+        }
+#pragma warning restore 219, 612, 618
+    }
+
+    [Parameter]
+    public ConfigValueSource? Source { get; set; }
+
+    [Parameter]
+    public object? Value { get; set; }
+
+    [Parameter]
+    public bool IsInteractive { get; set; }
+
+    [Parameter]
+    public bool ShowEditableBadge { get; set; }
+
+    [Parameter]
+    public bool HasPendingChange { get; set; }
+
+    [Parameter]
+    public bool IsActiveEditor { get; set; }
+
+    [Parameter]
+    public EventCallback OnConfirmRequested { get; set; }
+
+    [Parameter]
+    public EventCallback OnCancelRequested { get; set; }
+
+    [Parameter]
+    public EventCallback OnRevertRequested { get; set; }
+
+    [Parameter]
+    public string? FieldKey { get; set; }
+
+    [Parameter]
+    public EventCallback OnEditableClickRequested { get; set; }
+
+    [Parameter]
+    public bool IsCapabilityDisabled { get; set; }
+
+    [Parameter]
+    public string? CapabilityDisabledReason { get; set; }
+
+    [Parameter]
+    public string AnchorId { get; set; } = "";
+
+    [Parameter]
+    public string OptionName { get; set; } = "";
+
+    /// <summary>
+    /// Defaults to true, so callers get the interactive edit badge unless they opt out.
+    /// </summary>
+    [Parameter]
+    public bool EditableAsButton { get; set; } = true;
+
+    /// <summary>
+    /// Cascaded shared state for the effective-config page. It may be null outside that context,
+    /// and every use below checks for null.
+    /// </summary>
+    [CascadingParameter]
+    public EffectiveConfigUiContext? Ui { get; set; }
+
+    private async Task OnConfirmClick()
+    {
+        if (OnConfirmRequested.HasDelegate)
+            await OnConfirmRequested.InvokeAsync();
+    }
+
+    /// <summary>
+    /// A supplied callback takes precedence. Otherwise cancel falls back to closing the active
+    /// field through Ui, so cancel still works when the parent wires no handler.
+    /// </summary>
+    private async Task OnCancelClick()
+    {
+        if (OnCancelRequested.HasDelegate)
+            await OnCancelRequested.InvokeAsync();
+        else if (Ui != null)
+            await Ui.DeactivateFieldAsync();
+    }
+
+    private async Task OnRevertClick()
+    {
+        if (OnRevertRequested.HasDelegate)
+            await OnRevertRequested.InvokeAsync();
+    }
+
+    /// <summary>
+    /// A parent handler fully replaces the default behaviour. Ui activation is skipped after it
+    /// returns.
+    /// </summary>
+    private async Task OnEditableClick()
+    {
+        if (OnEditableClickRequested.HasDelegate)
+        {
+            await OnEditableClickRequested.InvokeAsync();
+            return;
+        }
+
+        // Activation needs a field key. With a null or empty FieldKey the click does nothing.
+        if (Ui != null && !string.IsNullOrEmpty(FieldKey))
+            await Ui.ActivateFieldAsync(FieldKey);
+    }
+
+    /// <summary>
+    /// Without Ui or Source there is nothing to show, so the click returns a completed task and
+    /// does nothing.
+    /// </summary>
+    private Task OnReadonlyClick()
+    {
+        if (Ui == null || Source == null)
+            return Task.CompletedTask;
+
+        var args = new ReadonlyBadgeClickedEventArgs(AnchorId, Source, OptionName, Value);
+        return Ui.RequestReadonlyPopoverAsync(args);
+    }
+
+    private Task OnReadonlyMouseLeave()
+    {
+        if (Ui == null)
+            return Task.CompletedTask;
+
+        return Ui.ScheduleReadonlyPopoverCloseAsync();
+    }
+}

@@ -1,0 +1,97 @@
+using DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Readonly;
+using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
+using Microsoft.AspNetCore.Components;
+
+namespace DnsmasqWebUI.Components.EffectiveConfig;
+
+/// <summary>
+/// Under a read-only option, explains where the value comes from. It also offers copyable commands
+/// to remove that line or override it in the managed file.
+/// </summary>
+public class ReadonlyEditHint : ComponentBase
+{
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    {
+#pragma warning disable 219, 612, 618
+        if (Source?.IsReadOnly == true)
+        {
+            __builder.OpenElement(0, "div");
+            __builder.AddAttribute(1, "class", "ec-readonly-hint small text-muted mt-1");
+            __builder.OpenElement(2, "span");
+            __builder.AddAttribute(3, "class", "d-block");
+            __builder.AddContent(4, ReadonlyConfigCommandGenerator.GetEditFileHint(Source));
+            __builder.CloseElement();
+
+            // Each command block is shown only when the generator produced non-empty text. An
+            // empty result hides its block.
+            if (!string.IsNullOrEmpty(_removeCommand))
+            {
+                __builder.OpenElement(5, "div");
+                __builder.AddAttribute(6, "class", "mt-1");
+                __builder.OpenComponent<CopyableCodeLine>(7);
+                __builder.AddComponentParameter(8, "Text", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(_removeCommand));
+                __builder.AddComponentParameter(9, "CssClass", "small");
+                __builder.AddComponentParameter(10, "CodeCssClass", "small text-break");
+                __builder.AddComponentParameter(11, "CopyTitle", "Copy command");
+                __builder.CloseComponent();
+                __builder.CloseElement();
+            }
+
+            // The override explanation and its copyable line appear together or not at all, both
+            // keyed on a non-empty override line.
+            if (!string.IsNullOrEmpty(_overrideLine))
+            {
+                __builder.OpenElement(12, "span");
+                __builder.AddAttribute(13, "class", "d-block mt-1");
+                __builder.AddContent(14, ReadonlyConfigCommandGenerator.GetOverrideHint(OptionName, Value, ManagedFilePath));
+                __builder.CloseElement();
+                __builder.AddMarkupContent(15, "\n            ");
+                __builder.OpenElement(16, "div");
+                __builder.AddAttribute(17, "class", "mt-1");
+                __builder.OpenComponent<CopyableCodeLine>(18);
+                __builder.AddComponentParameter(19, "Text", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(_overrideLine));
+                __builder.AddComponentParameter(20, "CodeCssClass", "small");
+                __builder.AddComponentParameter(21, "CopyTitle", "Copy line");
+                __builder.CloseComponent();
+                __builder.CloseElement();
+            }
+
+            __builder.CloseElement();
+        }
+#pragma warning restore 219, 612, 618
+    }
+
+    [Parameter]
+    public ConfigValueSource? Source { get; set; }
+
+    [Parameter]
+    public string OptionName { get; set; } = "";
+
+    [Parameter]
+    public object? Value { get; set; }
+
+    [Parameter]
+    public string? ManagedFilePath { get; set; }
+
+    private string _removeCommand = "";
+    private string _overrideLine = "";
+
+    /// <summary>
+    /// The commands are computed here once per parameter change instead of during each render. Both
+    /// are reset to empty when the source is not read-only, so stale commands from an earlier
+    /// read-only source are never shown.
+    /// </summary>
+    protected override void OnParametersSet()
+    {
+        if (Source?.IsReadOnly == true)
+        {
+            _removeCommand = ReadonlyConfigCommandGenerator.GetRemoveLineCommand(Source, OptionName);
+            _overrideLine = ReadonlyConfigCommandGenerator.GetOverrideLine(OptionName, Value, ManagedFilePath);
+        }
+        else
+        {
+            _removeCommand = "";
+            _overrideLine = "";
+        }
+    }
+}

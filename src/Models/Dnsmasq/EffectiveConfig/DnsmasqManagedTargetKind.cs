@@ -1,0 +1,7 @@
+namespace DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
+
+public enum DnsmasqManagedTargetKind
+{
+    ManagedConfig,
+    ManagedHosts
+}
