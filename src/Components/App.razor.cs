@@ -88,16 +88,15 @@ public class App : ComponentBase
         AddIconLink(builder, 80, "apple-touch-icon", null, "180x180", "apple-touch-icon.png");
         builder.AddMarkupContent(86, "\n    ");
 
+        // HeadOutlet renders head content contributed by routed pages, so it has to stay inside
+        // the head element. It comes before the default title, so a page's own title wins.
+        builder.OpenComponent<HeadOutlet>(93);
+        builder.CloseComponent();
         builder.OpenElement(90, "title");
         // _appTitle is null when the options or their value are null.
         builder.AddContent(91, _appTitle);
         builder.CloseElement();
         builder.AddMarkupContent(92, "\n    ");
-
-        // HeadOutlet renders head content contributed by routed pages, so it has to stay inside
-        // the head element.
-        builder.OpenComponent<HeadOutlet>(93);
-        builder.CloseComponent();
         builder.CloseElement();
 
         builder.AddMarkupContent(94, "\n\n");
