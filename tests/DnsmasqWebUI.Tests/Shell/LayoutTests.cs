@@ -45,7 +45,7 @@ public class LayoutTests : AppTestContext
     }
 
     [Fact]
-    public void Toast_asks_to_close_on_its_own_after_its_delay()
+    public async Task Toast_asks_to_close_on_its_own_after_its_delay()
     {
         var dismissed = new TaskCompletionSource<int>();
         Render<NotificationToast>(p => p
@@ -54,8 +54,7 @@ public class LayoutTests : AppTestContext
             .Add(t => t.AutoDismissMs, 20)
             .Add(t => t.OnDismissRequested, id => dismissed.TrySetResult(id)));
 
-        Assert.True(dismissed.Task.Wait(TimeSpan.FromSeconds(5)));
-        Assert.Equal(7, dismissed.Task.Result);
+        Assert.Equal(7, await dismissed.Task.WaitAsync(TimeSpan.FromSeconds(5)));
     }
 
     [Fact]

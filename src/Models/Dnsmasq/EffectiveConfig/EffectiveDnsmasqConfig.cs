@@ -1,4 +1,3 @@
-using DnsmasqWebUI.Services.Dnsmasq.EffectiveConfig;
 namespace DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
 
 /// <summary>
@@ -177,7 +176,7 @@ public record EffectiveDnsmasqConfig(
     string? AddSubnet           = null,
     bool    StripSubnet         = false,
     string? Umbrella            = null,
-    ExplicitToggleState Do0x20EncodeState = ExplicitToggleState.Unset,
+    ExplicitToggleState Do0x20EncodeState = ExplicitToggleState.Default,
     bool    Conntrack           = false)
 {
     /// <summary>log-facility 값이 '/'를 포함하는 파일 경로이면 그 값을, 아니면 null을 반환한다.</summary>

@@ -1,12 +1,8 @@
 using System;
-using DnsmasqWebUI.Application.Dnsmasq.Abstractions;
 using DnsmasqWebUI.Infrastructure.Services.Dnsmasq.Config.Abstractions;
 using DnsmasqWebUI.Infrastructure.Services.Registration.Abstractions;
 using DnsmasqWebUI.Infrastructure.Shell.Abstractions;
-using DnsmasqWebUI.Lib.Dnsmasq;
-using DnsmasqWebUI.Lib.Dnsmasq.Config;
 using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
-using DnsmasqWebUI.Models.Dnsmasq.StructureConfig;
 using DnsmasqWebUI.Models.Shell;
 using Microsoft.Extensions.Logging;
 namespace DnsmasqWebUI.Infrastructure.Services.Dnsmasq.Config
@@ -91,7 +87,6 @@ namespace DnsmasqWebUI.Infrastructure.Services.Dnsmasq.Config
             Array.Empty<ValueWithSource>(),
             Array.Empty<ValueWithSource>(),
             Array.Empty<ValueWithSource>(),
-            Array.Empty<ValueWithSource>(),
             null,
             null,
             null,
@@ -133,6 +128,7 @@ namespace DnsmasqWebUI.Infrastructure.Services.Dnsmasq.Config
             null,
             null,
             Array.Empty<ValueWithSource>(),
+            null,
             null,
             null,
             null,

@@ -8,31 +8,37 @@ public sealed record OptionValidationSemantics
 	/// Defaults: Error severity, empty values allowed, no path policy.
 	/// </summary>
 	public OptionValidationSemantics(
-		OptionValidationKind kind,
-		FieldIssueSeverity severity = FieldIssueSeverity.Error,
-		bool allowEmpty = true,
-		PathExistencePolicy? pathPolicy = null)
+		OptionValidationKind Kind,
+		FieldIssueSeverity Severity = FieldIssueSeverity.Error,
+		bool AllowEmpty = true,
+		PathExistencePolicy? PathPolicy = null,
+		bool ValidateForWrite = true)
 	{
 		// A path policy throws unless the kind is Path, FilePath or DirectoryPath, so non-path
 		// options never carry one.
-		if (pathPolicy.HasValue && kind is not (
+		if (PathPolicy.HasValue && Kind is not (
 			OptionValidationKind.Path or
 			OptionValidationKind.FilePath or
 			OptionValidationKind.DirectoryPath))
 		{
 			throw new ArgumentException(
 				"PathPolicy can only be used with path validation kinds.",
-				nameof(pathPolicy));
+				nameof(PathPolicy));
 		}
 
-		Kind = kind;
-		Severity = severity;
-		AllowEmpty = allowEmpty;
-		PathPolicy = pathPolicy;
+		this.Kind = Kind;
+		this.Severity = Severity;
+		this.AllowEmpty = AllowEmpty;
+		this.PathPolicy = PathPolicy;
+		this.ValidateForWrite = ValidateForWrite;
 	}
 
 	public OptionValidationKind Kind { get; }
 	public FieldIssueSeverity Severity { get; }
 	public bool AllowEmpty { get; }
 	public PathExistencePolicy? PathPolicy { get; }
+	/// <summary>
+	/// False leaves the value unchecked when the managed file is written.
+	/// </summary>
+	public bool ValidateForWrite { get; }
 }
