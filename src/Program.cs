@@ -1,8 +1,12 @@
+using System.Net;
 using DnsmasqWebUI.Components;
+using DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Metadata;
+using DnsmasqWebUI.Infrastructure.Shell.Abstractions;
 using DnsmasqWebUI.Infrastructure.Services.Registration.Abstractions;
 using DnsmasqWebUI.Models.Config;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.Extensions.Options;
 
 var builder = WebApplication.CreateBuilder(args);
 
@@ -14,10 +18,19 @@ builder.Services.AddHttpClient();
 builder.Services.AddHttpClient("DnsmasqWebUI.Api", (sp, client) => client.BaseAddress = OwnBaseAddress(sp));
 
 var app = builder.Build();
+await DnsmasqOptionHelp.LoadAsync(
+    app.Services.GetRequiredService<IShellCommandRunner>(),
+    app.Services.GetRequiredService<IOptions<ApplicationOptions>>().Value.DnsmasqPath);
 
 app.UseAntiforgery();
 app.MapStaticAssets();
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
+// The option help popover: the argument form and description from dnsmasq --help.
+app.MapGet("option-help/{option}.html", (string option) => DnsmasqOptionHelp.Find(option) is { } help
+    ? Results.Content(
+        $"<p><code>--{WebUtility.HtmlEncode(option)}{(help.Argument is null ? "" : "=" + WebUtility.HtmlEncode(help.Argument))}</code></p>"
+        + $"<p>{WebUtility.HtmlEncode(help.Description)}</p>", "text/html")
+    : Results.NotFound());
 
 app.Run();
 

@@ -1,4 +1,3 @@
-using DnsmasqWebUI.Components.Common;
 using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

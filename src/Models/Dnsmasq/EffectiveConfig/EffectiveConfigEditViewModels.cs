@@ -6,7 +6,7 @@ namespace DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
 
 public enum EffectiveConfigDisplayMode
 {
-    View,
+    Normal,
     Edit
 }
 

@@ -13,12 +13,12 @@ public interface IEffectiveConfigRenderFragmentRegistry : IApplicationSingleton
     /// <summary>
     /// Composed view + edit fragment for a single-value option.
     /// </summary>
-    RenderFragment<EffectiveConfigFieldDescriptor> BuildFieldComponentFragment(string sectionId, string optionName);
+    RenderFragment<EffectiveConfigFieldDescriptor>? BuildFieldComponentFragment(string sectionId, string optionName);
 
     /// <summary>
     /// Variant with <paramref name="onValueChanged"/> for change propagation.
     /// </summary>
-    RenderFragment<EffectiveConfigFieldDescriptor> BuildFieldComponentFragment(
+    RenderFragment<EffectiveConfigFieldDescriptor>? BuildFieldComponentFragment(
         string sectionId,
         string optionName,
         EventCallback<object?> onValueChanged);
@@ -31,7 +31,7 @@ public interface IEffectiveConfigRenderFragmentRegistry : IApplicationSingleton
     /// <summary>
     /// Composed view + edit fragment for a multi-value option.
     /// </summary>
-    RenderFragment<EffectiveConfigMultiDisplayContext> BuildMultiFieldComponentFragment(
+    RenderFragment<EffectiveConfigMultiDisplayContext>? BuildMultiFieldComponentFragment(
         string sectionId,
         string optionName,
         EventCallback<IReadOnlyList<string>?> onValuesChanged);

@@ -1,0 +1,103 @@
+using DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Editing.Abstractions;
+using DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Metadata;
+using DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Validation.Abstractions;
+using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig.Abstractions;
+
+namespace DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
+
+/// <summary>
+/// One option of one section, read from a status through its accessors. An option the installed
+/// dnsmasq was built without is capability-disabled, with the reason.
+/// </summary>
+public class EffectiveConfigFieldDescriptor : IEffectiveConfigFieldDescriptor
+{
+    private readonly DnsmasqServiceStatus _status;
+    private readonly Func<DnsmasqServiceStatus, object?> _getValue;
+    private readonly Func<DnsmasqServiceStatus, ConfigValueSource?> _getSource;
+    private readonly Func<DnsmasqServiceStatus, IReadOnlyList<ValueWithSource>>? _getItems;
+    private readonly EffectiveConfigSingleValueValidator? _validate;
+
+    public EffectiveConfigFieldDescriptor(
+        string sectionId,
+        string optionName,
+        DnsmasqServiceStatus status,
+        Func<DnsmasqServiceStatus, object?> getValue,
+        Func<DnsmasqServiceStatus, ConfigValueSource?> getSource,
+        Func<DnsmasqServiceStatus, IReadOnlyList<ValueWithSource>>? getItems,
+        EffectiveConfigSingleValueValidator? validate)
+    {
+        SectionId = sectionId;
+        OptionName = optionName;
+        _status = status;
+        _getValue = getValue;
+        _getSource = getSource;
+        _getItems = getItems;
+        _validate = validate;
+        (IsCapabilityDisabled, CapabilityDisabledReason) = EffectiveConfigFeatureRequirements.GetCapabilityDisabled(optionName, status);
+    }
+
+    public string SectionId { get; }
+
+    public string OptionName { get; }
+
+    public virtual bool IsMultiValue => false;
+
+    public bool IsCapabilityDisabled { get; }
+
+    public string? CapabilityDisabledReason { get; }
+
+    public object? GetValue() => _getValue(_status);
+
+    /// <summary>The line the value comes from; null when no file sets it.</summary>
+    public ConfigValueSource? GetSource() => _getSource(_status);
+
+    public IReadOnlyList<ValueWithSource>? GetItems() => _getItems?.Invoke(_status);
+
+    public string? Validate(object? value) => _validate?.Invoke(value);
+
+    ConfigValueSource IEffectiveConfigFieldDescriptor.GetSource() => GetSource()!;
+
+    IReadOnlyList<ValueWithSource> IEffectiveConfigFieldDescriptor.GetItems() => GetItems() ?? [];
+}
+
+/// <summary>
+/// A repeatable option: its value is the list of its items' values.
+/// </summary>
+public class EffectiveMultiValueConfigFieldDescriptor(
+    string sectionId,
+    string optionName,
+    DnsmasqServiceStatus status,
+    Func<DnsmasqServiceStatus, IReadOnlyList<ValueWithSource>> getItems,
+    EffectiveConfigSingleValueValidator? validate,
+    IMultiValueEditBehavior? behavior,
+    IMultiValueOptionValidator? validator)
+    : EffectiveConfigFieldDescriptor(sectionId, optionName, status, s => getItems(s).Select(i => i.Value).ToList(), _ => null, getItems, validate)
+{
+    public override bool IsMultiValue => true;
+
+    public IMultiValueEditBehavior? Behavior { get; } = behavior;
+
+    public IMultiValueOptionValidator? Validator { get; } = validator;
+}
+
+/// <summary>
+/// A whole-number option with its allowed range and how the view shows it.
+/// </summary>
+public class EffectiveIntegerConfigFieldDescriptor(
+    string sectionId,
+    string optionName,
+    DnsmasqServiceStatus status,
+    Func<DnsmasqServiceStatus, object?> getValue,
+    Func<DnsmasqServiceStatus, ConfigValueSource?> getSource,
+    EffectiveConfigSingleValueValidator? validate,
+    int? min,
+    int? max,
+    string? unit)
+    : EffectiveConfigFieldDescriptor(sectionId, optionName, status, getValue, getSource, null, validate)
+{
+    public int? Min { get; } = min;
+    public int? Max { get; } = max;
+    public int? DefaultValue { get; init; }
+    public string? Unit { get; } = unit;
+    public string? ViewSuffix { get; init; }
+}
