@@ -1,6 +1,7 @@
 using System.Net;
 using DnsmasqWebUI.Components;
 using DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Metadata;
+using DnsmasqWebUI.Infrastructure.Services.Logs;
 using DnsmasqWebUI.Infrastructure.Shell.Abstractions;
 using DnsmasqWebUI.Infrastructure.Services.Registration.Abstractions;
 using DnsmasqWebUI.Models.Config;
@@ -70,6 +71,8 @@ public static class ApplicationServiceRegistration
             foreach (var service in interfaces.Where(i => i.Namespace?.StartsWith("DnsmasqWebUI.") == true && !markers.Contains(i)))
                 services.Add(new ServiceDescriptor(service, sp => sp.GetRequiredService(impl), lifetime.Value));
         }
+        // The app logs section shows what the app logs.
+        services.AddSingleton<ILoggerProvider, AppLogsLoggerProvider>();
         return services;
     }
 }

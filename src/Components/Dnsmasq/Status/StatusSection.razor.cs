@@ -1,0 +1,66 @@
+using DnsmasqWebUI.Infrastructure.Client.Abstractions;
+using Microsoft.AspNetCore.Components;
+
+namespace DnsmasqWebUI.Components.Dnsmasq.Status;
+
+/// <summary>
+/// The dnsmasq service state from the status command, checked every
+/// <see cref="RefreshIntervalSeconds"/>, with a reload button when a reload command is set.
+/// </summary>
+public partial class StatusSection : ComponentBase, IDisposable
+{
+    private readonly CancellationTokenSource _cts = new();
+    private string? _state;
+    private DateTime? _checkedAt;
+
+    [Inject] private IStatusClient StatusClient { get; set; } = default!;
+
+    [Parameter] public int RefreshIntervalSeconds { get; set; } = 5;
+    [Parameter] public bool IsReloading { get; set; }
+    [Parameter] public EventCallback OnReloadRequested { get; set; }
+    [Parameter] public bool ReloadCommandConfigured { get; set; }
+    [Parameter] public EventCallback OnOpenSettings { get; set; }
+
+    private string StateClass => _state switch
+    {
+        "active" => "bg-success",
+        "inactive" or "failed" => "bg-danger",
+        _ => "bg-secondary"
+    };
+
+    protected override void OnAfterRender(bool firstRender)
+    {
+        if (firstRender)
+            _ = PollAsync(_cts.Token);
+    }
+
+    private async Task PollAsync(CancellationToken ct)
+    {
+        try
+        {
+            while (!ct.IsCancellationRequested)
+            {
+                try
+                {
+                    _state = (await StatusClient.GetStatusAsync(ct))?.DnsmasqStatus ?? "unknown";
+                    _checkedAt = DateTime.Now;
+                }
+                catch (Exception e) when (e is not OperationCanceledException)
+                {
+                    _state = "unknown";
+                }
+                await InvokeAsync(StateHasChanged);
+                await Task.Delay(TimeSpan.FromSeconds(Math.Max(1, RefreshIntervalSeconds)), ct);
+            }
+        }
+        catch (OperationCanceledException)
+        {
+        }
+    }
+
+    public void Dispose()
+    {
+        _cts.Cancel();
+        _cts.Dispose();
+    }
+}

@@ -1,0 +1,24 @@
+// Positions the option help and read-only popovers under their anchor, and closes them when the
+// page scrolls. Both popovers share this module, so the scroll listeners are kept in a list.
+const listeners = [];
+
+export function getAnchorRect(anchorId) {
+    const element = document.getElementById(anchorId);
+    if (!element) {
+        return null;
+    }
+    const r = element.getBoundingClientRect();
+    return { top: r.top, left: r.left, bottom: r.bottom, width: r.width, height: r.height };
+}
+
+export function addScrollCloseListener(dotNetRef) {
+    const handler = () => dotNetRef.invokeMethodAsync('OnScrollClose').catch(() => { });
+    listeners.push(handler);
+    window.addEventListener('scroll', handler, { capture: true, passive: true });
+}
+
+export function removeScrollCloseListener() {
+    for (const handler of listeners.splice(0)) {
+        window.removeEventListener('scroll', handler, { capture: true });
+    }
+}
