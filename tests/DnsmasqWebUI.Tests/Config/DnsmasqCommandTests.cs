@@ -40,7 +40,7 @@ public class DnsmasqCommandTests : TempConfigTree
         Assert.False(status.ManagedFilePathExists);
         Assert.True(status.EffectiveConfig!.ExpandHosts);
         Assert.Equal(new[] { ManagedHosts }, status.AddnHostsPaths);
-        Assert.False(status.EffectiveConfigSources!.AddnHostsPaths[0].Source!.IsReadOnly);
+        Assert.True(status.EffectiveConfigSources!.AddnHostsPaths[0].Source!.IsReadOnly);
     }
 
     [Fact]

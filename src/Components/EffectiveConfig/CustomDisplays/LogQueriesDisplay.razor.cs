@@ -54,9 +54,8 @@ public class LogQueriesDisplay : EffectiveConfigValueDisplayBase
     private string GetEditValue()
     {
         string? s = GetEffectiveDisplayValue() as string;
-        // Null and empty both select Off here, so an empty string stored for plain "on" opens the
-        // editor at Off.
-        if (string.IsNullOrEmpty(s)) return "";
+        // Null selects Off; the empty string stored for plain "on" opens the editor at On.
+        if (s is null) return "";
         string trimmed = s.Trim().ToLowerInvariant();
         // Any non-empty value that is not a known mode counts as plain on; for example "yes" opens
         // the editor at "on".
@@ -66,8 +65,8 @@ public class LogQueriesDisplay : EffectiveConfigValueDisplayBase
     private string GetViewText()
     {
         string? s = GetEffectiveDisplayValue() as string;
-        // As in GetEditValue, an empty string reads as Off in the view.
-        if (string.IsNullOrEmpty(s)) return "Off";
+        // As in GetEditValue, only null reads as Off in the view.
+        if (s is null) return "Off";
         string trimmed = s.Trim().ToLowerInvariant();
         return trimmed switch
         {

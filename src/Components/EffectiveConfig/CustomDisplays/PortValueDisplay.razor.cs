@@ -27,8 +27,8 @@ public class PortValueDisplay : EffectiveConfigValueDisplayBase
             return;
         }
 
-        // The "(default DNS port)" note follows every int value, whatever the port number.
-        builder.AddContent(9, GetEffectiveDisplayValue() is int port ? $"{port} (default DNS port)" : "(not set)");
+        // The "(default DNS port)" note follows port 53 only.
+        builder.AddContent(9, GetEffectiveDisplayValue() is int port ? (port == 53 ? $"{port} (default DNS port)" : $"{port}") : "(not set)");
     }
 
     private async Task OnPortInput(ChangeEventArgs e)

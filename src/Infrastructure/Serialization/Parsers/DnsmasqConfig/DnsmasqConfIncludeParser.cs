@@ -107,8 +107,8 @@ public static class DnsmasqConfIncludeParser
     }
 
     /// <summary>
-    /// The addn-hosts paths in order. An entry naming the managed hosts file is editable wherever
-    /// its line is, because the app writes that file.
+    /// The addn-hosts paths in order. Like every option, a line is read-only outside the managed
+    /// file, also when it names the managed hosts file: the app writes that file, not the line.
     /// </summary>
     public static IReadOnlyList<(string Path, ConfigValueSource Source)> GetAddnHostsPathsFromConfigFilesWithSource(
         IReadOnlyList<string> paths,
@@ -117,7 +117,6 @@ public static class DnsmasqConfIncludeParser
         string managedHostsFilePath) =>
         GetMultiValueFromConfigFilesWithSource(paths, pathToLines, "addn-hosts", managedFilePath)
             .Where(t => t.Value.Length > 0)
-            .Select(t => (t.Value, IsSamePath(t.Value, managedHostsFilePath) ? t.Source with { IsReadOnly = false } : t.Source))
             .ToList();
 
     /// <summary>The last dhcp-leasefile= line wins; (null, null) when there is none.</summary>

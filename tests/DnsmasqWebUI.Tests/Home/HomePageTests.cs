@@ -1,0 +1,134 @@
+using DnsmasqWebUI.Components.Dnsmasq.AppLogs;
+using DnsmasqWebUI.Components.Dnsmasq.Logs;
+using DnsmasqWebUI.Components.Dnsmasq.Status;
+using DnsmasqWebUI.Components.Pages;
+using DnsmasqWebUI.Infrastructure.Client.Abstractions;
+using DnsmasqWebUI.Infrastructure.Services.Logs.Abstractions;
+using DnsmasqWebUI.Infrastructure.Services.UI.Notifications.Abstractions;
+using DnsmasqWebUI.Models.Config;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace DnsmasqWebUI.Tests.Home;
+
+/// <summary>
+/// The "/" page and its sections over a temporary config tree and the real dnsmasq.
+/// </summary>
+public class HomePageTests : AppTestContext, IDisposable
+{
+    private readonly string _root = Directory.CreateTempSubdirectory("dnsmasq-webui-home-").FullName;
+    private string _dnsmasqPath = File.Exists("/usr/sbin/dnsmasq") ? "/usr/sbin/dnsmasq" : "dnsmasq";
+
+    private string MainConf => Path.Combine(_root, "dnsmasq.conf");
+    private string ManagedConf => Path.Combine(_root, "webui.conf");
+
+    public HomePageTests()
+    {
+        File.WriteAllLines(MainConf, ["port=15397", "cache-size=500", $"log-facility={_root}/dnsmasq.log", $"conf-dir={_root}/conf.d", "conf-file=" + ManagedConf]);
+        Directory.CreateDirectory(Path.Combine(_root, "conf.d"));
+        File.WriteAllLines(Path.Combine(_root, "conf.d", "records.conf"), ["cname=gw.lan,router.lan"]);
+        File.WriteAllLines(ManagedConf, ["local-ttl=30"]);
+        File.WriteAllLines(Path.Combine(_root, "dnsmasq.log"), Enumerable.Range(1, 30).Select(i => $"log line {i}"));
+    }
+
+    protected override void Configure(ApplicationOptions options)
+    {
+        base.Configure(options);
+        options.MainConfigPath = MainConf;
+        options.ManagedFilePath = ManagedConf;
+        options.DnsmasqPath = _dnsmasqPath;
+        options.ReloadCommand = "echo reloaded";
+        options.StatusCommand = "echo active";
+    }
+
+    [Fact]
+    public void Page_shows_version_files_in_load_order_and_the_effective_values()
+    {
+        var page = Render<Dnsmasq>();
+
+        page.WaitForAssertion(() => Assert.Contains("Service configuration", page.Markup), TimeSpan.FromSeconds(10));
+        var version = page.Find("a[title^='Minimum required']");
+        Assert.Matches(@"dnsmasq 2\.\d+", version.TextContent.Trim());
+        Assert.Equal("Minimum required by this UI: 2.80. Supported.", version.GetAttribute("title"));
+        Assert.Equal(new[] { "main", "confdir", "managed" }, page.FindAll(".config-file-list .badge").Select(b => b.TextContent.Trim()));
+        Assert.Contains("Show all (3 files)", page.Markup);
+        var cacheSize = page.FindAll("li.ec-field").Single(li => li.TextContent.Contains("cache-size:"));
+        Assert.Contains("500", cacheSize.TextContent);
+        Assert.Contains("readonly", cacheSize.TextContent);
+        Assert.Contains("editable", page.FindAll("li.ec-field").Single(li => li.TextContent.Contains("local-ttl:")).TextContent);
+    }
+
+    [Fact]
+    public void Page_shows_the_version_error_when_dnsmasq_is_not_found()
+    {
+        _dnsmasqPath = Path.Combine(_root, "no-dnsmasq");
+
+        var page = Render<Dnsmasq>();
+
+        page.WaitForAssertion(() => Assert.Contains($"Could not run {_dnsmasqPath} --version (exit 127)", page.Find(".text-warning").TextContent), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public void Editing_a_value_and_saving_writes_the_managed_file()
+    {
+        var page = Render<Dnsmasq>();
+        page.WaitForAssertion(() => Assert.Contains("Service configuration", page.Markup), TimeSpan.FromSeconds(10));
+
+        page.Find("button[aria-label='Edit']").Click();
+        var row = () => page.FindAll("li.ec-field").Single(li => li.TextContent.Contains("local-ttl:"));
+        row().QuerySelectorAll("button").Single(b => b.TextContent.Trim() == "editable").Click();
+        row().QuerySelector("input")!.Input("90");
+        row().QuerySelector("input")!.FocusOut();
+        page.WaitForAssertion(() => Assert.Contains("pending", row().TextContent));
+
+        page.Find("button[aria-label='Save']").Click();
+        page.FindAll(".modal-footer button").Single(b => b.TextContent.Contains("Save")).Click();
+
+        page.WaitForAssertion(() => Assert.Contains("local-ttl=90", File.ReadAllLines(ManagedConf)), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Contains("Config saved and dnsmasq reloaded.",
+            Services.GetRequiredService<INotificationService>().GetSnapshot().Select(n => n.Message)), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public void Reload_button_runs_the_reload_command_and_tells_the_result()
+    {
+        var page = Render<Dnsmasq>();
+        page.WaitForAssertion(() => page.FindAll("button").Single(b => b.TextContent.Contains("Reload config")).Click(), TimeSpan.FromSeconds(10));
+
+        page.WaitForAssertion(() => Assert.Equal(new NotificationItem(1, NotificationKind.Success, "Reloaded."),
+            Services.GetRequiredService<INotificationService>().GetSnapshot().Single()), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public void Status_section_shows_the_service_state()
+    {
+        var section = Render<StatusSection>(p => p.Add(s => s.ReloadCommandConfigured, true));
+
+        section.WaitForAssertion(() => Assert.Equal("active", section.Find("#dnsmasq-service-state").TextContent), TimeSpan.FromSeconds(10));
+        Assert.Contains(section.FindAll("button"), b => b.TextContent.Contains("Reload"));
+    }
+
+    [Fact]
+    public async Task Logs_sections_send_the_last_lines_of_the_log_file_and_of_the_app()
+    {
+        var status = await Services.GetRequiredService<IStatusClient>().GetStatusAsync();
+        Services.GetRequiredService<IAppLogsBuffer>().Enqueue("app line");
+        var module = JSInterop.SetupModule("./js/logs-view.js");
+
+        Render<LogsSection>(p => p.Add(s => s.Status, status).Add(s => s.LogsMaxLines, 10).Add(s => s.LogsAutoScroll, true));
+        Render<AppLogsSection>(p => p.Add(s => s.LogsMaxLines, 10));
+
+        await WaitForAsync(() => module.Invocations.Count >= 2);
+        var texts = module.Invocations.Select(i => (string)i.Arguments[1]!).ToList();
+        Assert.Contains(string.Join('\n', Enumerable.Range(21, 10).Select(i => $"log line {i}")), texts);
+        Assert.Contains(texts, t => t.EndsWith("app line"));
+    }
+
+    private static async Task WaitForAsync(Func<bool> condition)
+    {
+        for (var i = 0; i < 100 && !condition(); i++)
+            await Task.Delay(50);
+        Assert.True(condition());
+    }
+
+    void IDisposable.Dispose() => Directory.Delete(_root, recursive: true);
+}
