@@ -110,7 +110,7 @@ public class App : ComponentBase
         // blazor.web.js starts the interactive server connection that the Routes component above
         // depends on.
         builder.AddMarkupContent(97,
-            "\n    <script src=\"js/copy-to-clipboard.js\"></script>\n    <script src=\"_framework/blazor.web.js\"></script>");
+            "\n    <script src=\"js/copy-to-clipboard.js\"></script>\n    <script src=\"lib/bootstrap/dist/js/bootstrap.bundle.min.js\"></script>\n    <script src=\"_framework/blazor.web.js\"></script>");
         builder.CloseElement();
 
         builder.CloseElement();

@@ -5,7 +5,6 @@ using DnsmasqWebUI.Components.Pages;
 using DnsmasqWebUI.Infrastructure.Client.Abstractions;
 using DnsmasqWebUI.Infrastructure.Services.Logs.Abstractions;
 using DnsmasqWebUI.Infrastructure.Services.UI.Notifications.Abstractions;
-using DnsmasqWebUI.Models.Config;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace DnsmasqWebUI.Tests.Home;
@@ -13,31 +12,15 @@ namespace DnsmasqWebUI.Tests.Home;
 /// <summary>
 /// The "/" page and its sections over a temporary config tree and the real dnsmasq.
 /// </summary>
-public class HomePageTests : AppTestContext, IDisposable
+public class HomePageTests : PageTestContext
 {
-    private readonly string _root = Directory.CreateTempSubdirectory("dnsmasq-webui-home-").FullName;
-    private string _dnsmasqPath = File.Exists("/usr/sbin/dnsmasq") ? "/usr/sbin/dnsmasq" : "dnsmasq";
-
-    private string MainConf => Path.Combine(_root, "dnsmasq.conf");
-    private string ManagedConf => Path.Combine(_root, "webui.conf");
-
     public HomePageTests()
     {
-        File.WriteAllLines(MainConf, ["port=15397", "cache-size=500", $"log-facility={_root}/dnsmasq.log", $"conf-dir={_root}/conf.d", "conf-file=" + ManagedConf]);
-        Directory.CreateDirectory(Path.Combine(_root, "conf.d"));
-        File.WriteAllLines(Path.Combine(_root, "conf.d", "records.conf"), ["cname=gw.lan,router.lan"]);
+        File.WriteAllLines(MainConf, ["port=15397", "cache-size=500", $"log-facility={Root}/dnsmasq.log", $"conf-dir={Root}/conf.d", "conf-file=" + ManagedConf]);
+        Directory.CreateDirectory(Path.Combine(Root, "conf.d"));
+        File.WriteAllLines(Path.Combine(Root, "conf.d", "records.conf"), ["cname=gw.lan,router.lan"]);
         File.WriteAllLines(ManagedConf, ["local-ttl=30"]);
-        File.WriteAllLines(Path.Combine(_root, "dnsmasq.log"), Enumerable.Range(1, 30).Select(i => $"log line {i}"));
-    }
-
-    protected override void Configure(ApplicationOptions options)
-    {
-        base.Configure(options);
-        options.MainConfigPath = MainConf;
-        options.ManagedFilePath = ManagedConf;
-        options.DnsmasqPath = _dnsmasqPath;
-        options.ReloadCommand = "echo reloaded";
-        options.StatusCommand = "echo active";
+        File.WriteAllLines(Path.Combine(Root, "dnsmasq.log"), Enumerable.Range(1, 30).Select(i => $"log line {i}"));
     }
 
     [Fact]
@@ -60,11 +43,11 @@ public class HomePageTests : AppTestContext, IDisposable
     [Fact]
     public void Page_shows_the_version_error_when_dnsmasq_is_not_found()
     {
-        _dnsmasqPath = Path.Combine(_root, "no-dnsmasq");
+        DnsmasqPath = Path.Combine(Root, "no-dnsmasq");
 
         var page = Render<Dnsmasq>();
 
-        page.WaitForAssertion(() => Assert.Contains($"Could not run {_dnsmasqPath} --version (exit 127)", page.Find(".text-warning").TextContent), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Contains($"Could not run {DnsmasqPath} --version (exit 127)", page.Find(".text-warning").TextContent), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -129,6 +112,4 @@ public class HomePageTests : AppTestContext, IDisposable
             await Task.Delay(50);
         Assert.True(condition());
     }
-
-    void IDisposable.Dispose() => Directory.Delete(_root, recursive: true);
 }

@@ -11,9 +11,9 @@ internal static class DnsRecordEditorSyncGuard
     /// Tracks the last bound record occurrence for an editor instance.
     /// </summary>
     /// <returns><c>true</c> when the editor should re-apply values from <paramref name="existing"/>; otherwise <c>false</c>.</returns>
-    public static bool ShouldReseedFromExisting(ref string? lastBoundKey, DnsRecordRow? existing, string? addModeKeyWhenNew = null)
+    public static bool ShouldReseedFromExisting(ref string? lastBoundKey, DnsRecordRow? existing, string? identity = null)
     {
-        var currentKey = existing?.Id ?? addModeKeyWhenNew ?? "";
+        var currentKey = existing?.Id ?? identity ?? "";
         if (string.Equals(lastBoundKey, currentKey, StringComparison.Ordinal))
             return false;
 

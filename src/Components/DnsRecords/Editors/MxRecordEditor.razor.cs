@@ -180,7 +180,7 @@ public class MxRecordEditor : ComponentBase
                 payload,
                 System.Array.Empty<DnsRecordIssue>(),
                 "")
-            : Existing.Value with { Payload = payload };
+            : Existing! with { Payload = payload };
 
         // The isNew flag tells the page whether to add this row or replace the existing one.
         await OnSave.InvokeAsync(new DnsRecordEditorResult(record, isNew));

@@ -140,7 +140,7 @@ public class PtrRecordEditor : ComponentBase
                 payload,
                 System.Array.Empty<DnsRecordIssue>(),
                 "")
-            : Existing.Value with { Payload = payload };
+            : Existing! with { Payload = payload };
 
         // isNew tells the page whether to insert this row or replace the existing one.
         await OnSave.InvokeAsync(new DnsRecordEditorResult(record, isNew));

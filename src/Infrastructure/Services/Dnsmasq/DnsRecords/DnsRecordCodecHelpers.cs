@@ -1,0 +1,58 @@
+using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
+using DnsmasqWebUI.Models.DnsRecords;
+
+namespace DnsmasqWebUI.Infrastructure.Services.Dnsmasq.DnsRecords;
+
+internal static class DnsRecordCodecHelpers
+{
+    /// <summary>
+    /// A row read from a saved line: editable unless its line is in a read-only file. The page's
+    /// projection sets its occurrence id and draft state.
+    /// </summary>
+    public static DnsRecordRow BaseRow(string optionName, DnsRecordFamily family, int indexInOption, string rawValue,
+        ConfigValueSource? source, DnsRecordPayload payload, string summary) =>
+        new($"{optionName}:{indexInOption}", $"{optionName}:{indexInOption}", optionName, family, indexInOption, rawValue,
+            source?.FilePath, source is null ? null : $"{source.FileName}:{source.LineNumber}", source, false,
+            source?.IsReadOnly != true, payload, [], summary);
+
+    /// <summary>Fields of a comma-separated value; missing ones are "".</summary>
+    public static string[] Fields(string value, int count)
+    {
+        var parts = value.Split(',', count, StringSplitOptions.TrimEntries);
+        return parts.Concat(Enumerable.Repeat("", Math.Max(0, count - parts.Length))).ToArray();
+    }
+
+    public static string? NullIfEmpty(string value) => value.Length == 0 ? null : value;
+
+    /// <summary>Joins fields, dropping empty trailing ones.</summary>
+    public static string JoinTrimmed(params string?[] fields)
+    {
+        var list = fields.Select(f => f ?? "").ToList();
+        while (list.Count > 1 && list[^1].Length == 0)
+            list.RemoveAt(list.Count - 1);
+        return string.Join(",", list);
+    }
+}
+
+/// <summary>
+/// The record types of the "Advanced type" menu.
+/// </summary>
+public static class DnsRecordAdvancedTemplates
+{
+    public static IReadOnlyList<AdvancedRecordTemplate> All { get; } =
+        new (string Option, string Title)[]
+        {
+            ("naptr-record", "NAPTR (naptr-record)"),
+            ("caa-record", "CAA (caa-record)"),
+            ("dns-rr", "Raw RR (dns-rr)"),
+            ("dynamic-host", "Dynamic host (dynamic-host)"),
+            ("interface-name", "Interface name (interface-name)"),
+            ("synth-domain", "Synthesized names (synth-domain)"),
+            ("auth-zone", "Auth zone (auth-zone)"),
+            ("auth-soa", "Auth SOA (auth-soa)"),
+            ("auth-sec-servers", "Secondary servers (auth-sec-servers)"),
+            ("auth-peer", "Auth peer (auth-peer)")
+        }
+        .Select(t => new AdvancedRecordTemplate(t.Option, t.Title, row => t.Option + "=" + row.RawValue))
+        .ToList();
+}
