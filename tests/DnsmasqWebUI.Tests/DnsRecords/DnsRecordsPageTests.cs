@@ -46,16 +46,16 @@ public class DnsRecordsPageTests : PageTestContext
         page.FindAll("button").First(b => b.TextContent.Trim() == "CNAME" && b.ClassName!.Contains("btn-outline")).Click();
         var panel = () => page.WaitForElement(".dns-record-editor-panel");
 
-        panel().QuerySelector("button.btn-primary")!.Click();
-        Assert.Contains("At least one alias and a target are required.", panel().TextContent);
+        Act(page, () => panel().QuerySelector("button.btn-primary")!.Click());
+        page.WaitForAssertion(() => Assert.Contains("At least one alias and a target are required.", panel().TextContent));
 
-        panel().QuerySelectorAll("input")[0].Input("www.lan");
-        panel().QuerySelectorAll("input")[1].Input("router.lan");
-        panel().QuerySelector("button.btn-primary")!.Click();
+        Act(page, () => panel().QuerySelectorAll("input")[0].Input("www.lan"));
+        Act(page, () => panel().QuerySelectorAll("input")[1].Input("router.lan"));
+        Act(page, () => panel().QuerySelector("button.btn-primary")!.Click());
 
         page.WaitForAssertion(() => Assert.Contains(Rows(page), r => r.StartsWith("cname www.lan → router.lan") && r.Contains("draft")));
         page.WaitForAssertion(() => Assert.Equal(new[] { "gw.lan,router.lan", "www.lan,router.lan" }, (IEnumerable<string>)Pending("cname").NewValue!));
-        Assert.True(Services.GetRequiredService<IEffectiveConfigEditSession>().Ui.IsEditMode);
+        page.WaitForAssertion(() => Assert.True(Services.GetRequiredService<IEffectiveConfigEditSession>().Ui.IsEditMode));
     }
 
     [Fact]
@@ -64,7 +64,7 @@ public class DnsRecordsPageTests : PageTestContext
         var page = RenderPage();
         page.FindAll("table tbody tr").Single(r => r.TextContent.Contains("txt-record")).QuerySelector("button")!.Click();
         page.WaitForElement(".dns-record-editor-panel").QuerySelectorAll("input")[1].Input("\"bye\"");
-        page.Find(".dns-record-editor-panel button.btn-primary").Click();
+        Act(page, () => page.Find(".dns-record-editor-panel button.btn-primary").Click());
         page.WaitForAssertion(() => Assert.Equal(new[] { "lan,\"bye\"" }, (IEnumerable<string>)Pending("txt-record").NewValue!));
 
         page.WaitForAssertion(() => Assert.Empty(page.FindAll(".dns-record-editor-panel")));
@@ -77,12 +77,12 @@ public class DnsRecordsPageTests : PageTestContext
     public void Mx_defaults_are_applied_to_the_draft()
     {
         var page = RenderPage();
-        page.Find(".dns-mx-defaults input").Input("mx.lan");
-        page.FindAll(".dns-mx-defaults input[type=checkbox]")[1].Change(true);
+        Act(page, () => page.Find(".dns-mx-defaults input").Input("mx.lan"));
+        Act(page, () => page.FindAll(".dns-mx-defaults input[type=checkbox]")[1].Change(true));
 
         page.FindAll("button").Single(b => b.TextContent.Contains("Apply MX defaults")).Click();
 
         page.WaitForAssertion(() => Assert.Equal("mx.lan", Pending("mx-target").NewValue));
-        Assert.Equal(true, Pending("selfmx").NewValue);
+        page.WaitForAssertion(() => Assert.Equal(true, Pending("selfmx").NewValue));
     }
 }

@@ -56,15 +56,16 @@ public class HomePageTests : PageTestContext
         var page = Render<Dnsmasq>();
         page.WaitForAssertion(() => Assert.Contains("Service configuration", page.Markup), TimeSpan.FromSeconds(10));
 
-        page.Find("button[aria-label='Edit']").Click();
+        Act(page, () => page.Find("button[aria-label='Edit']").Click());
         var row = () => page.FindAll("li.ec-field").Single(li => li.TextContent.Contains("local-ttl:"));
-        row().QuerySelectorAll("button").Single(b => b.TextContent.Trim() == "editable").Click();
-        row().QuerySelector("input")!.Input("90");
-        row().QuerySelector("input")!.FocusOut();
+        page.WaitForAssertion(() => row().QuerySelectorAll("button").Single(b => b.TextContent.Trim() == "editable").Click());
+        page.WaitForAssertion(() => Assert.NotNull(row().QuerySelector("input")));
+        Act(page, () => row().QuerySelector("input")!.Input("90"));
+        Act(page, () => row().QuerySelector("input")!.FocusOut());
         page.WaitForAssertion(() => Assert.Contains("pending", row().TextContent));
 
-        page.Find("button[aria-label='Save']").Click();
-        page.FindAll(".modal-footer button").Single(b => b.TextContent.Contains("Save")).Click();
+        Act(page, () => page.Find("button[aria-label='Save']").Click());
+        page.WaitForAssertion(() => page.FindAll(".modal-footer button").Single(b => b.TextContent.Contains("Save")).Click());
 
         page.WaitForAssertion(() => Assert.Contains("local-ttl=90", File.ReadAllLines(ManagedConf)), TimeSpan.FromSeconds(10));
         page.WaitForAssertion(() => Assert.Contains("Config saved and dnsmasq reloaded.",

@@ -52,19 +52,21 @@ public class HostsPageTests : PageTestContext
     public void Adding_a_host_puts_it_in_the_draft_and_an_invalid_one_asks_first()
     {
         var page = RenderPage();
-        page.Find(".hosts-add-slot-btn").Click();
+        Act(page, () => page.Find(".hosts-add-slot-btn").Click());
+        page.WaitForElements("tr input");
         var inputs = () => page.FindAll("tr input");
-        inputs()[0].Input("10.0.0");
-        inputs()[1].Input("media");
-        page.Find(".hosts-managed-action-btn--save").Click();
+        Act(page, () => inputs()[0].Input("10.0.0"));
+        Act(page, () => inputs()[1].Input("media"));
+        Act(page, () => page.Find(".hosts-managed-action-btn--save").Click());
         page.WaitForAssertion(() => Assert.Contains("'10.0.0' is not an IPv4 or IPv6 address.", page.Find(".modal").TextContent));
 
         page.FindAll(".modal-footer button").Single(b => b.TextContent.Contains("Keep editing")).Click();
-        inputs()[0].Input("192.168.1.50");
-        page.Find(".hosts-managed-action-btn--save").Click();
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll(".modal")));
+        Act(page, () => inputs()[0].Input("192.168.1.50"));
+        Act(page, () => page.Find(".hosts-managed-action-btn--save").Click());
 
         page.WaitForAssertion(() => Assert.Equal(new[] { "192.168.1.20 tv", "192.168.1.21 radio", "192.168.1.50 media" }, ManagedDraft()));
-        Assert.True(Services.GetRequiredService<IEffectiveConfigEditSession>().Ui.IsEditMode);
+        page.WaitForAssertion(() => Assert.True(Services.GetRequiredService<IEffectiveConfigEditSession>().Ui.IsEditMode));
     }
 
     [Fact]
@@ -73,12 +75,12 @@ public class HostsPageTests : PageTestContext
         var page = RenderPage();
         page.FindAll("tr").Single(r => r.TextContent.Contains("192.168.1.20")).DoubleClick();
         page.WaitForAssertion(() => page.FindAll("tr input")[1].Input("tv, screen"));
-        page.Find(".hosts-managed-action-btn--save").Click();
+        Act(page, () => page.Find(".hosts-managed-action-btn--save").Click());
         page.WaitForAssertion(() => Assert.Equal(new[] { "192.168.1.20 tv screen", "192.168.1.21 radio" }, ManagedDraft()));
 
-        page.FindAll("tr").Single(r => r.TextContent.Contains("192.168.1.21")).Click();
-        page.Find(".hosts-managed-action-btn--remove").Click();
-        page.Find(".modal-footer .btn-danger").Click();
+        page.WaitForAssertion(() => page.FindAll("tr").Single(r => r.TextContent.Contains("192.168.1.21")).Click());
+        page.WaitForElement(".hosts-managed-action-btn--remove").Click();
+        page.WaitForElement(".modal-footer .btn-danger").Click();
 
         page.WaitForAssertion(() => Assert.Equal(new[] { "192.168.1.20 tv screen" }, ManagedDraft()));
     }
