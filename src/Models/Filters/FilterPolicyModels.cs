@@ -32,7 +32,6 @@ public sealed record FilterPolicyRow(
     string Summary,
     string RawValue,
     string OccurrenceId,
-    int EffectiveIndex,
     string? SourcePath,
     string? SourceLabel,
     ConfigValueSource? Source,

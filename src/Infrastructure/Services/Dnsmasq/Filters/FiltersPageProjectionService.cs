@@ -23,7 +23,7 @@ public sealed class FiltersPageProjectionService : IFiltersPageProjectionService
         var rows = FilterPolicyCategoryMap.Options.SelectMany(o => ProjectOccurrences(status, o.OptionName, getEffectiveValues(o.OptionName)).Select(occ =>
         {
             var path = occ.Source?.FilePath ?? status.ManagedFilePath;
-            return new FilterPolicyRow(o.Kind, o.Category, o.OptionName, o.Title, Summarize(o.Kind, occ.Value), occ.Value, occ.OccurrenceId, occ.EffectiveIndex,
+            return new FilterPolicyRow(o.Kind, o.Category, o.OptionName, o.Title, Summarize(o.Kind, occ.Value), occ.Value, occ.OccurrenceId,
                 path, occ.Source is null ? Path.GetFileName(path) : $"{occ.Source.FileName}:{occ.Source.LineNumber}", occ.Source, occ.IsDraftOnly,
                 occ.Source?.IsReadOnly != true);
         }));
