@@ -29,7 +29,7 @@ app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
 // The option help popover: the argument form and description from dnsmasq --help.
 app.MapGet("option-help/{option}.html", (string option) => DnsmasqOptionHelp.Find(option) is { } help
     ? Results.Content(
-        $"<p><code>--{WebUtility.HtmlEncode(option)}{(help.Argument is null ? "" : "=" + WebUtility.HtmlEncode(help.Argument))}</code></p>"
+        $"<p><code>--{WebUtility.HtmlEncode(option)}{(help.Argument is null ? "" : (help.Argument.StartsWith('[') ? "" : "=") + WebUtility.HtmlEncode(help.Argument))}</code></p>"
         + $"<p>{WebUtility.HtmlEncode(help.Description)}</p>", "text/html")
     : Results.NotFound());
 

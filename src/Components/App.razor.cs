@@ -18,7 +18,7 @@ namespace DnsmasqWebUI.Components;
 /// Responsibilities include:
 /// - Establishing the HTML document structure and language metadata
 /// - Injecting global CSS, icon libraries, and cache-busted asset references
-/// - Providing the application title used in the browser tab
+/// - Hosting the HeadOutlet through which each page sets the title used in the browser tab
 /// - Hosting the <see cref="Routes"/> component responsible for client-side routing
 /// - Loading Blazor's runtime script that enables interactive server rendering
 ///
@@ -28,18 +28,6 @@ namespace DnsmasqWebUI.Components;
 /// </summary>
 public class App : ComponentBase
 {
-    /// <summary>
-    /// Filled by dependency injection before the first render; the default! only silences the
-    /// nullable warning until then.
-    /// </summary>
-    [Inject]
-    private IOptions<ApplicationOptions> AppOptions { get; set; } = default!;
-
-    /// <summary>
-    /// Current application title used in the browser tab.
-    /// </summary>
-    private string? _appTitle => AppOptions?.Value?.EffectiveTitle;
-
     /// <summary>
     /// Computed once per app instance to ensure stable asset URLs.
     /// </summary>
@@ -89,13 +77,11 @@ public class App : ComponentBase
         builder.AddMarkupContent(86, "\n    ");
 
         // HeadOutlet renders head content contributed by routed pages, so it has to stay inside
-        // the head element. It comes before the default title, so a page's own title wins.
+        // the head element. It runs interactively like the pages, so each page's title reaches
+        // the head after every in-app navigation; every page sets one.
         builder.OpenComponent<HeadOutlet>(93);
+        builder.AddComponentRenderMode(RenderMode.InteractiveServer);
         builder.CloseComponent();
-        builder.OpenElement(90, "title");
-        // _appTitle is null when the options or their value are null.
-        builder.AddContent(91, _appTitle);
-        builder.CloseElement();
         builder.AddMarkupContent(92, "\n    ");
         builder.CloseElement();
 

@@ -51,7 +51,7 @@ public partial class ConfigOptionHelpModal : ComponentBase, IAsyncDisposable
             // register a second listener.
             _scrollListenerAdded = true;
             _dotNetRef = DotNetObjectReference.Create(this);
-            await _jsModule.InvokeVoidAsyncSafe("addScrollCloseListener", _dotNetRef);
+            await _jsModule.InvokeVoidAsyncSafe("addScrollCloseListener", _dotNetRef, AnchorId);
         }
         else if (!Visible && _scrollListenerAdded && _jsModule is not null)
         {

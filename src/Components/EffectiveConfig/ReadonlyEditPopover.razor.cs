@@ -184,7 +184,7 @@ public class ReadonlyEditPopover : ComponentBase, IAsyncDisposable
         {
             _scrollListenerAdded = true;
             _dotNetRef = DotNetObjectReference.Create(this);
-            await _jsModule.InvokeVoidAsyncSafe("addScrollCloseListener", _dotNetRef);
+            await _jsModule.InvokeVoidAsyncSafe("addScrollCloseListener", _dotNetRef, AnchorId);
         }
         else if (!Visible && _scrollListenerAdded && _jsModule is not null)
         {

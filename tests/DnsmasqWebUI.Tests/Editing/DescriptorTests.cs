@@ -72,5 +72,9 @@ public class DescriptorTests : TempConfigTree
         Assert.StartsWith("Specify the size of the cache", DnsmasqOptionTooltips.Get("cache-size"));
         Assert.Equal("<integer>", DnsmasqOptionPlaceholders.Get("cache-size"));
         Assert.Null(DnsmasqOptionPlaceholders.Get("no-hosts"));
+        // Optional arguments, arguments with spaces and arguments cut off at the description.
+        Assert.Equal("[=<intr>[,<intr>]]", DnsmasqOptionPlaceholders.Get("enable-tftp"));
+        Assert.Equal("<bootp opts>", DnsmasqOptionPlaceholders.Get("dhcp-boot"));
+        Assert.StartsWith("Specify host record", DnsmasqOptionTooltips.Get("dynamic-host"));
     }
 }

@@ -5,6 +5,7 @@ using DnsmasqWebUI.Components.Pages;
 using DnsmasqWebUI.Infrastructure.Client.Abstractions;
 using DnsmasqWebUI.Infrastructure.Services.Logs.Abstractions;
 using DnsmasqWebUI.Infrastructure.Services.UI.Notifications.Abstractions;
+using DnsmasqWebUI.Models.Config;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace DnsmasqWebUI.Tests.Home;
@@ -51,6 +52,25 @@ public class HomePageTests : PageTestContext
     }
 
     [Fact]
+    public void Options_of_a_feature_that_dnsmasq_lacks_show_disabled_with_the_reason()
+    {
+        DnsmasqPath = Write("dnsmasq-no-dhcp", "#!/bin/sh",
+            "[ \"$1\" = --version ] && { echo 'Dnsmasq version 2.90'; echo 'Compile time options: IPv6 no-DHCP DNSSEC'; exit 0; }",
+            "exec /usr/sbin/dnsmasq \"$@\"");
+        File.SetUnixFileMode(DnsmasqPath, UnixFileMode.UserRead | UnixFileMode.UserExecute);
+
+        var page = Render<Dnsmasq>();
+
+        page.WaitForAssertion(() => Assert.Contains("Service configuration", page.Markup));
+        foreach (var option in new[] { "dhcp-leasefile:", "dhcp-range:" })
+        {
+            var badge = page.FindAll("li.ec-field").Single(li => li.TextContent.Contains(option)).QuerySelectorAll("[title]")
+                .Single(e => e.TextContent.Trim() == "disabled");
+            Assert.StartsWith("Your dnsmasq was built without DHCP support", badge.GetAttribute("title"));
+        }
+    }
+
+    [Fact]
     public void Editing_a_value_and_saving_writes_the_managed_file()
     {
         var page = Render<Dnsmasq>();
@@ -89,6 +109,20 @@ public class HomePageTests : PageTestContext
 
         section.WaitForAssertion(() => Assert.Equal("active", section.Find("#dnsmasq-service-state").TextContent), TimeSpan.FromSeconds(10));
         Assert.Contains(section.FindAll("button"), b => b.TextContent.Contains("Reload"));
+    }
+
+    [Fact]
+    public void Status_section_checks_the_state_again_as_soon_as_a_reload_ends()
+    {
+        var state = Write("state", "inactive");
+        Services.Configure<ApplicationOptions>(o => o.StatusCommand = $"cat '{state}'");
+        var section = Render<StatusSection>(p => p.Add(s => s.RefreshIntervalSeconds, 600).Add(s => s.IsReloading, true));
+        section.WaitForAssertion(() => Assert.Equal("inactive", section.Find("#dnsmasq-service-state").TextContent));
+
+        File.WriteAllText(state, "active");
+        section.Render(p => p.Add(s => s.IsReloading, false));
+
+        section.WaitForAssertion(() => Assert.Equal("active", section.Find("#dnsmasq-service-state").TextContent), TimeSpan.FromSeconds(5));
     }
 
     [Fact]

@@ -12,6 +12,7 @@ public partial class StatusSection : ComponentBase, IDisposable
     private readonly CancellationTokenSource _cts = new();
     private string? _state;
     private DateTime? _checkedAt;
+    private bool _wasReloading;
 
     [Inject] private IStatusClient StatusClient { get; set; } = default!;
 
@@ -40,22 +41,39 @@ public partial class StatusSection : ComponentBase, IDisposable
         {
             while (!ct.IsCancellationRequested)
             {
-                try
-                {
-                    _state = (await StatusClient.GetStatusAsync(ct))?.DnsmasqStatus ?? "unknown";
-                    _checkedAt = DateTime.Now;
-                }
-                catch (Exception e) when (e is not OperationCanceledException)
-                {
-                    _state = "unknown";
-                }
-                await InvokeAsync(StateHasChanged);
+                await CheckAsync(ct);
                 await Task.Delay(TimeSpan.FromSeconds(Math.Max(1, RefreshIntervalSeconds)), ct);
             }
         }
         catch (OperationCanceledException)
         {
         }
+    }
+
+    /// <summary>A reload changes the service state, so it is checked again as soon as one ends.</summary>
+    protected override async Task OnParametersSetAsync()
+    {
+        var reloadEnded = _wasReloading && !IsReloading;
+        _wasReloading = IsReloading;
+        if (reloadEnded)
+        {
+            try { await CheckAsync(_cts.Token); }
+            catch (OperationCanceledException) { }
+        }
+    }
+
+    private async Task CheckAsync(CancellationToken ct)
+    {
+        try
+        {
+            _state = (await StatusClient.GetStatusAsync(ct))?.DnsmasqStatus ?? "unknown";
+            _checkedAt = DateTime.Now;
+        }
+        catch (Exception e) when (e is not OperationCanceledException)
+        {
+            _state = "unknown";
+        }
+        await InvokeAsync(StateHasChanged);
     }
 
     public void Dispose()

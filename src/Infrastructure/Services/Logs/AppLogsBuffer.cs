@@ -13,7 +13,6 @@ public sealed class AppLogsBuffer : IAppLogsBuffer, IApplicationSingleton
     public const int Capacity = 5000;
     private readonly object _lock = new();
     private readonly Queue<string> _recent = new();
-    private readonly List<string> _pending = new();
 
     public IReadOnlyList<string> GetRecent(int maxLines = 500)
     {
@@ -28,19 +27,6 @@ public sealed class AppLogsBuffer : IAppLogsBuffer, IApplicationSingleton
             _recent.Enqueue(line);
             if (_recent.Count > Capacity)
                 _recent.Dequeue();
-            _pending.Add(line);
-            if (_pending.Count > Capacity)
-                _pending.RemoveAt(0);
-        }
-    }
-
-    public IReadOnlyList<string> DrainPending()
-    {
-        lock (_lock)
-        {
-            var lines = _pending.ToList();
-            _pending.Clear();
-            return lines;
         }
     }
 }

@@ -50,7 +50,8 @@ public sealed class EffectiveConfigMultiDisplayContext
             HasPendingOrDraft = hasPendingChange || draftValues is not null,
             IsEditMode = isEditMode,
             IsActiveEditor = isEditMode && isActive && !descriptor.IsCapabilityDisabled,
-            ShowEditableBadge = !descriptor.IsCapabilityDisabled,
+            // The row badge also shows "disabled", with its reason, when the feature is missing.
+            ShowEditableBadge = true,
             FieldKey = fieldKey
         };
     }

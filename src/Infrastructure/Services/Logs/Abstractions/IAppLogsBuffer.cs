@@ -11,12 +11,7 @@ public interface IAppLogsBuffer
     IReadOnlyList<string> GetRecent(int maxLines = 500);
 
     /// <summary>
-    /// Adds a line; it remains pending until the next DrainPending call.
+    /// Adds a line.
     /// </summary>
     void Enqueue(string line);
-
-    /// <summary>
-    /// Drains the pending lines.
-    /// </summary>
-    IReadOnlyList<string> DrainPending();
 }
