@@ -51,7 +51,7 @@ These list options complement rebinding and hygiene flags in Effective configura
 """;
 
     private const string ResponseShapingSectionHelpText = """
-filter-rr removes specific RR types from answers that match a condition. For filter-A, filter-AAAA, filterwin2k, and no-round-robin toggles, use Effective configuration above.
+filter-rr removes the given RR types from answers. For filter-A, filter-AAAA, filterwin2k, and no-round-robin toggles, use Effective configuration above.
 """;
 
     private const string SetTargetingSectionHelpText = """
@@ -91,7 +91,6 @@ alias, ipset, nftset, and connmark-allowlist lines tie DNS to rewriting or firew
     private string _rebindDomain = string.Empty;
     private string _bogusAddr = string.Empty;
     private string _ignoreAddr = string.Empty;
-    private string _filterRrMatch = string.Empty;
     private string _filterRrType = string.Empty;
     private string _aliasLeft = string.Empty;
     private string _aliasRight = string.Empty;
@@ -361,15 +360,13 @@ alias, ipset, nftset, and connmark-allowlist lines tie DNS to rewriting or firew
     private void AddFilterRr()
     {
         _filterError = null;
-        var match = _filterRrMatch.Trim();
-        var rrType = _filterRrType.Trim();
-        if (string.IsNullOrEmpty(match) || string.IsNullOrEmpty(rrType))
+        var line = string.Join(",", FilterRrRuleFields.Parse(_filterRrType).RecordTypes);
+        if (string.IsNullOrEmpty(line))
         {
-            _filterError = "Match value and RR type are required.";
+            _filterError = "RR type is required.";
             return;
         }
 
-        var line = $"{match},{rrType}";
         if (!ReplaceOrAppend("filter-rr", line,
                 _simpleEditKind == FilterPolicyKind.FilterRr ? _simpleEditOriginal : null,
                 _simpleEditKind == FilterPolicyKind.FilterRr ? _simpleEditOccurrenceId : null))
@@ -377,7 +374,6 @@ alias, ipset, nftset, and connmark-allowlist lines tie DNS to rewriting or firew
             return;
         }
 
-        _filterRrMatch = string.Empty;
         _filterRrType = string.Empty;
         ClearSimpleEdit();
     }
@@ -635,21 +631,7 @@ alias, ipset, nftset, and connmark-allowlist lines tie DNS to rewriting or firew
                 break;
             case FilterPolicyKind.FilterRr:
             {
-                var parsed = FilterRrRuleFields.Parse(row.RawValue);
-                // When the value cannot be split into fields, the whole raw text goes into the
-                // first box and the second is left empty. Saving then fails validation until the
-                // user fills both fields, so an unparsed line is never rewritten by guesswork.
-                if (!parsed.IsRaw)
-                {
-                    _filterRrMatch = parsed.MatchValue;
-                    _filterRrType = parsed.RecordType;
-                }
-                else
-                {
-                    _filterRrMatch = row.RawValue.Trim();
-                    _filterRrType = string.Empty;
-                }
-
+                _filterRrType = row.RawValue.Trim();
                 _simpleEditOriginal = row.RawValue;
                 _simpleEditOccurrenceId = row.OccurrenceId;
                 _simpleEditKind = row.Kind;

@@ -9,7 +9,7 @@ public class HostEntry
     public int LineNumber { get; set; }
 
     /// <summary>Row id; empty for a line read from the file, "new:…" for a line added in the UI.</summary>
-    public string? Id { get; set; }
+    public string? Id { get; set; } = "";
 
     public string Address { get; set; } = "";
 

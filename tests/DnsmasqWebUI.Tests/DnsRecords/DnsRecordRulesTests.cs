@@ -34,6 +34,19 @@ public class DnsRecordRulesTests : TempConfigTree
         Assert.Equal(4, Filter(all with { OnlyWithIssues = true }).Count());
     }
 
+    [Fact]
+    public async Task Advanced_records_without_their_required_parts_are_incomplete()
+    {
+        Write("dnsmasq.conf", "conf-file=" + ManagedConf);
+        Write("managed/webui.conf", "caa-record=,,,", "naptr-record=lan", "dns-rr=lan", "synth-domain=dyn.lan");
+        var status = (await Get<IStatusClient>().GetStatusAsync())!;
+
+        var rows = Get<IDnsRecordsPageProjectionService>().BuildRows(status, option => EffectiveConfigOptionAccessorsValues(status, option));
+
+        Assert.Equal(new[] { "naptr-record", "caa-record", "dns-rr", "synth-domain" },
+            rows.Where(r => r.Issues.Any(i => i.Message.StartsWith($"Incomplete {r.OptionName}: needs "))).Select(r => r.OptionName));
+    }
+
     private static IReadOnlyList<string> EffectiveConfigOptionAccessorsValues(DnsmasqWebUI.Models.Dnsmasq.DnsmasqServiceStatus status, string option) =>
         DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Metadata.EffectiveConfigOptionAccessors.Get(option)!.GetItems!(status).Select(i => i.Value).ToList();
 

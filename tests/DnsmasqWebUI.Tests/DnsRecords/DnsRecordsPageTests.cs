@@ -59,6 +59,20 @@ public class DnsRecordsPageTests : PageTestContext
     }
 
     [Fact]
+    public void A_cname_identical_to_a_read_only_one_shows_as_a_draft_row_with_the_duplicate_warning()
+    {
+        var page = RenderPage();
+        page.FindAll("button").First(b => b.TextContent.Trim() == "CNAME" && b.ClassName!.Contains("btn-outline")).Click();
+        var panel = () => page.WaitForElement(".dns-record-editor-panel");
+        Act(page, () => panel().QuerySelectorAll("input")[0].Input("gw.lan"));
+        Act(page, () => panel().QuerySelectorAll("input")[1].Input("router.lan"));
+        Act(page, () => panel().QuerySelector("button.btn-primary")!.Click());
+
+        page.WaitForAssertion(() => Assert.Equal(2, Rows(page).Count(r => r.StartsWith("cname gw.lan → router.lan") && r.Contains("Duplicate cname line."))));
+        Assert.Contains(Rows(page), r => r.StartsWith("cname gw.lan") && r.Contains("draft"));
+    }
+
+    [Fact]
     public void Editing_and_removing_an_editable_record_replace_its_line()
     {
         var page = RenderPage();

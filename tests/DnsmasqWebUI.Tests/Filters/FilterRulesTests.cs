@@ -50,6 +50,6 @@ public class FilterRulesTests
         Assert.True(IpsetRuleFields.Parse("noslash").IsRaw);
         Assert.Equal(new AliasRuleFields("10.0.0.1-10.0.0.9", "192.168.0.1,255.255.255.0", false), AliasRuleFields.Parse("10.0.0.1-10.0.0.9,192.168.0.1,255.255.255.0"));
         Assert.Equal(new ConnmarkAllowlistRuleFields("0x1/0xff", "a.test/b.test", false), ConnmarkAllowlistRuleFields.Parse("0x1/0xff,a.test/b.test"));
-        Assert.True(FilterRrRuleFields.Parse("AAAA").IsRaw);
+        Assert.Equal(new[] { "SRV", "HTTPS" }, FilterRrRuleFields.Parse("SRV, HTTPS").RecordTypes);
     }
 }

@@ -10,7 +10,7 @@ public class FiltersPageTests : PageTestContext
     public FiltersPageTests()
     {
         Write("dnsmasq.conf", "port=15394", "address=/ads.test/0.0.0.0", "conf-file=" + ManagedConf);
-        Write("webui.conf", "server=/corp.test/10.0.0.2", "rebind-domain-ok=lan");
+        Write("webui.conf", "server=/corp.test/10.0.0.2", "rebind-domain-ok=lan", "filter-rr=SRV,HTTPS");
     }
 
     private IRenderedComponent<FiltersPage> RenderPage()
@@ -93,6 +93,20 @@ public class FiltersPageTests : PageTestContext
         page.WaitForAssertion(() => Assert.Equal(new[] { "10.9.9.9" }, Pending("bogus-nxdomain")));
         page.WaitForAssertion(() => Assert.Equal(new[] { "10.9.9.7,10.9.9.6" }, Pending("alias")));
         page.WaitForAssertion(() => Assert.Equal(new[] { "/ads.test/blocked" }, Pending("ipset")));
+    }
+
+    [Fact]
+    public void Filter_rr_rules_show_write_and_edit_their_rr_types()
+    {
+        var page = RenderPage();
+        var row = () => page.FindAll("table tbody tr").Single(r => r.TextContent.Contains("Filter SRV, HTTPS records"));
+        row().QuerySelectorAll("button").First(b => b.TextContent.Contains("Edit")).Click();
+        page.WaitForAssertion(() => Assert.Equal("SRV,HTTPS", Card(page, "filter-rr").QuerySelector("input")!.GetAttribute("value")));
+
+        Act(page, () => Card(page, "filter-rr").QuerySelector("input")!.Change("AAAA"));
+        Act(page, () => Card(page, "filter-rr").QuerySelector("button")!.Click());
+
+        page.WaitForAssertion(() => Assert.Equal(new[] { "AAAA" }, Pending("filter-rr")));
     }
 
     [Fact]

@@ -84,4 +84,17 @@ public class HostsPageTests : PageTestContext
 
         page.WaitForAssertion(() => Assert.Equal(new[] { "192.168.1.20 tv screen" }, ManagedDraft()));
     }
+
+    [Fact]
+    public void Cancel_on_a_row_read_from_the_file_keeps_it()
+    {
+        var page = RenderPage();
+        page.FindAll("tr").Single(r => r.TextContent.Contains("192.168.1.21")).DoubleClick();
+        page.WaitForAssertion(() => page.FindAll("tr input")[1].Input("changed"));
+
+        Act(page, () => page.Find(".hosts-managed-action-btn--cancel").Click());
+
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll("tr input")));
+        Assert.Contains("radio", page.FindAll("tr").Single(r => r.TextContent.Contains("192.168.1.21")).TextContent);
+    }
 }

@@ -13,6 +13,7 @@ function update(shell) {
 }
 
 export function initTableScrollCue() {
+    window.addEventListener('resize', updateTableScrollCue, { passive: true });
     updateTableScrollCue();
 }
 
@@ -29,6 +30,7 @@ export function updateTableScrollCue() {
 }
 
 export function disposeTableScrollCue() {
+    window.removeEventListener('resize', updateTableScrollCue);
     for (const { region, onScroll } of wired.values()) {
         region?.removeEventListener('scroll', onScroll);
     }

@@ -34,11 +34,11 @@ public sealed record AddressRuleFields(AddressMatchMode MatchMode, string Domain
     }
 }
 
-/// <summary>The page's filter-rr form: a match value and an RR type, "match,type".</summary>
-public sealed record FilterRrRuleFields(string MatchValue, string RecordType, bool IsRaw)
+/// <summary>The page's filter-rr form: the RR types dnsmasq drops from answers, "type[,type…]".</summary>
+public sealed record FilterRrRuleFields(IReadOnlyList<string> RecordTypes)
 {
     public static FilterRrRuleFields Parse(string raw) =>
-        TwoParts(raw, ',', first: true) is { } p ? new(p.Item1, p.Item2, false) : new(raw, "", true);
+        new(raw.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries));
 
     internal static (string, string)? TwoParts(string raw, char separator, bool first)
     {

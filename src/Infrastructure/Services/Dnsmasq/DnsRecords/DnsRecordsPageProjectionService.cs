@@ -109,6 +109,10 @@ public sealed class DnsRecordsPageProjectionService(IDnsRecordDirectiveCodecProv
             SrvPayload p => p.ServiceName.Length == 0 || (p.Target is null && p.Port is not null) ? "a service and a target" : null,
             InterfaceNamePayload p => p.DnsName.Length == 0 || p.InterfaceSpec.Length == 0 ? "a name and an interface" : null,
             DynamicHostPayload p => p.Name.Length == 0 || p.Interface.Length == 0 ? "a name and an interface" : null,
+            NaptrPayload p => p.Name.Length == 0 || p.Order.Length == 0 || p.Preference.Length == 0 ? "a name, an order and a preference" : null,
+            CaaPayload p => p.Name.Length == 0 || p.Flags.Length == 0 || p.Tag.Length == 0 || p.Value.Length == 0 ? "a name, flags, a tag and a value" : null,
+            DnsRrPayload p => p.Name.Length == 0 || p.RrNumber.Length == 0 ? "a name and an RR number" : null,
+            SynthDomainPayload p => p.Domain.Length == 0 || p.AddressRange.Length == 0 ? "a domain and an address range" : null,
             _ => null
         };
         return missing is null ? [] : [new DnsRecordIssue(FieldIssueSeverity.Warning, $"Incomplete {row.OptionName}: needs {missing}.")];

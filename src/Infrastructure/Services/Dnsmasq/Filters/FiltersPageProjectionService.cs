@@ -54,7 +54,7 @@ public sealed class FiltersPageProjectionService : IFiltersPageProjectionService
             FilterPolicyKind.RebindDomainOk => $"Allow private answers for {v.Trim('/').Replace("/", ", ")}",
             FilterPolicyKind.BogusNxdomain => $"Answers with {v} become NXDOMAIN",
             FilterPolicyKind.IgnoreAddress => $"Ignore answers with {v}",
-            FilterPolicyKind.FilterRr => FilterRrRuleFields.Parse(v) is { IsRaw: false } rr ? $"Filter {rr.RecordType} records ({rr.MatchValue})" : $"Filter {v} records",
+            FilterPolicyKind.FilterRr => $"Filter {string.Join(", ", FilterRrRuleFields.Parse(v).RecordTypes)} records",
             FilterPolicyKind.Alias => AliasRuleFields.Parse(v) is { IsRaw: false } alias ? $"Rewrite {alias.Left} to {alias.Right}" : v,
             FilterPolicyKind.Ipset or FilterPolicyKind.Nftset => domains.Length > 0 ? $"Add addresses of {domains} to {target}" : v,
             _ => ConnmarkAllowlistRuleFields.Parse(v) is { IsRaw: false } mark ? $"Allow {mark.Domain} for connmark {mark.Mark}" : $"Connmark {v}"

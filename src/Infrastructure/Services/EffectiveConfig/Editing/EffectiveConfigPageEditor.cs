@@ -38,7 +38,7 @@ public sealed class EffectiveConfigPageEditor(IEffectiveConfigEditSession sessio
     {
         EnsureEditMode();
         var descriptor = Descriptor(status, field) as EffectiveMultiValueConfigFieldDescriptor;
-        var list = values.Distinct(StringComparer.Ordinal).ToList();
+        var list = values.ToList();
         var issues = list
             .Select(v => descriptor?.Validator?.ValidateItem(v, list) is { } error
                 ? new FieldIssue(field.SectionId, field.OptionName, FieldIssueSeverity.Error, $"{field.OptionName}={v}: {error}")
