@@ -36,15 +36,3 @@ public sealed record DnsRecordEditorResult(DnsRecordRow Row, bool IsNew);
 /// The filters of the records table.
 /// </summary>
 public sealed record DnsRecordsQueryState(string Search, DnsRecordsUiFamily UiFamily, string? SourcePathFilter, bool ShowReadOnly, bool OnlyWithIssues);
-
-/// <summary>
-/// The file filter of the records table.
-/// </summary>
-public sealed class DnsRecordsFileFilterBuilder(IReadOnlyList<DnsRecordRow> rows, string? managedFilePath)
-    : Ui.SourceFileFilterBuilder(rows.Select(r => r.SourcePath), managedFilePath, "All config files");
-
-public static class DnsRecordFamilyExtensions
-{
-    /// <summary>The families of the advanced table (NAPTR to auth-peer).</summary>
-    public static bool IsAdvancedFamily(this DnsRecordFamily family) => family >= DnsRecordFamily.Naptr;
-}

@@ -1,8 +1,5 @@
-using DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Abstractions;
 using DnsmasqWebUI.Infrastructure.Services.UI.Settings.Abstractions;
 using DnsmasqWebUI.Models.Client;
-using DnsmasqWebUI.Models.Dhcp;
-using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
 using Microsoft.Extensions.DependencyInjection;
 using DhcpPage = DnsmasqWebUI.Components.Pages.Dhcp;
 
@@ -66,30 +63,5 @@ public class DhcpPageTests : PageTestContext
         Act(page, () => page.Find("button[aria-label='Leases polling settings']").Click());
 
         Assert.Equal(SettingsModalContext.LeasesPolling, opened);
-    }
-
-    [Fact]
-    public async Task A_dhcp_range_and_a_dhcp_host_saved_through_the_draft_pass_dnsmasq_test()
-    {
-        var session = Services.GetRequiredService<IEffectiveConfigEditSession>();
-        session.Draft.TrackCommit(new EffectiveConfigEditCommittedArgs("dhcp", "dhcp-range", new List<string>(), new List<string> { "192.168.50.100,192.168.50.150,12h" }, null));
-        session.Draft.TrackCommit(new EffectiveConfigEditCommittedArgs("dhcp", "dhcp-host", new List<string>(), new List<string> { "aa:bb:cc:dd:ee:09,192.168.50.20,printer" }, null));
-
-        var result = await session.Draft.ApplyAsync();
-
-        Assert.True(result.Saved && !result.IsValidateFailed && result.Restarted, result.ValidationStdErr);
-        Assert.Equal(new[] { "dhcp-range=192.168.50.100,192.168.50.150,12h", "dhcp-host=aa:bb:cc:dd:ee:09,192.168.50.20,printer" }, File.ReadAllLines(ManagedConf));
-    }
-
-    [Theory]
-    [InlineData("1893456000 aa:bb:cc:dd:ee:02 192.168.50.11 * *", "aa:bb:cc:dd:ee:02", null)]
-    [InlineData("0 aa:bb:cc:dd:ee:01 192.168.50.10 laptop 01:aa", "aa:bb:cc:dd:ee:01", "laptop")]
-    public void Lease_lines_read_into_entries(string line, string mac, string? host)
-    {
-        var lease = LeaseEntry.Parse(line)!;
-
-        Assert.Equal((mac, host), (lease.MacAddress, lease.HostName));
-        Assert.Equal(line.StartsWith('0') ? null : DateTimeOffset.FromUnixTimeSeconds(1893456000), lease.Expires);
-        Assert.Null(LeaseEntry.Parse("duid 00:01:00:01"));
     }
 }

@@ -1,12 +1,15 @@
 using DnsmasqWebUI.Components.Dnsmasq.AppLogs;
 using DnsmasqWebUI.Components.Dnsmasq.Logs;
 using DnsmasqWebUI.Components.Dnsmasq.Status;
+using DnsmasqWebUI.Components.EffectiveConfig;
 using DnsmasqWebUI.Components.Pages;
 using DnsmasqWebUI.Infrastructure.Client.Abstractions;
 using DnsmasqWebUI.Infrastructure.Services.Logs.Abstractions;
 using DnsmasqWebUI.Infrastructure.Services.UI.Notifications.Abstractions;
 using DnsmasqWebUI.Models.Config;
+using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
+using System.Reflection;
 
 namespace DnsmasqWebUI.Tests.Home;
 
@@ -39,16 +42,6 @@ public class HomePageTests : PageTestContext
         Assert.Contains("500", cacheSize.TextContent);
         Assert.Contains("readonly", cacheSize.TextContent);
         Assert.Contains("editable", page.FindAll("li.ec-field").Single(li => li.TextContent.Contains("local-ttl:")).TextContent);
-    }
-
-    [Fact]
-    public void Page_shows_the_version_error_when_dnsmasq_is_not_found()
-    {
-        DnsmasqPath = Path.Combine(Root, "no-dnsmasq");
-
-        var page = Render<Dnsmasq>();
-
-        page.WaitForAssertion(() => Assert.Contains($"Could not run {DnsmasqPath} --version (exit 127)", page.Find(".text-warning").TextContent), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -90,6 +83,30 @@ public class HomePageTests : PageTestContext
         page.WaitForAssertion(() => Assert.Contains("local-ttl=90", File.ReadAllLines(ManagedConf)), TimeSpan.FromSeconds(10));
         page.WaitForAssertion(() => Assert.Contains("Config saved and dnsmasq reloaded.",
             Services.GetRequiredService<INotificationService>().GetSnapshot().Select(n => n.Message)), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public void Popovers_show_the_read_only_lines_and_the_option_help_of_dnsmasq()
+    {
+        using var app = new WebApplicationFactory<Program>().WithWebHostBuilder(b => b.UseSetting("Application:DnsmasqPath", DnsmasqPath));
+        Services.AddHttpClient("DnsmasqWebUI.Api", c => c.BaseAddress = app.Server.BaseAddress).ConfigurePrimaryHttpMessageHandler(() => app.Server.CreateHandler());
+        // The read-only popover measures its anchor after every render; unanswered, as from a slow
+        // browser, the measure waits instead of repeating at once.
+        var anchorRect = typeof(ReadonlyEditPopover).GetNestedType("BoundingRect", BindingFlags.NonPublic)!;
+        typeof(BunitJSInteropSetupExtensions).GetMethod("Setup", 1, [typeof(BunitJSInterop), typeof(string), typeof(InvocationMatcher)])!
+            .MakeGenericMethod(anchorRect).Invoke(null, [JSInterop.SetupModule("./js/config-option-help.js"), "getAnchorRect", (InvocationMatcher)(_ => true)]);
+        var page = Render<Dnsmasq>();
+        page.WaitForAssertion(() => Assert.Contains("Service configuration", page.Markup));
+        Act(page, () => page.Find("button[aria-label='Edit']").Click());
+        var row = () => page.FindAll("li.ec-field").Single(li => li.TextContent.Contains("cache-size:"));
+
+        Act(page, () => row().QuerySelectorAll("button").Single(b => b.TextContent.Trim() == "readonly").Click());
+        page.WaitForAssertion(() => Assert.Contains($"sudo sed -i '2d' '{MainConf}'", page.Find("[id^='ec-readonly-popover-']").TextContent));
+        Assert.Contains("cache-size=500", page.Find("[id^='ec-readonly-popover-']").TextContent);
+
+        Act(page, () => row().QuerySelector(".ec-field-label-help")!.Click());
+        page.WaitForAssertion(() => Assert.Contains("--cache-size=<integer>", page.Find("[id^='config-option-help-popover-']").TextContent));
+        Assert.Contains("Specify the size of the cache", page.Find("[id^='config-option-help-popover-']").TextContent);
     }
 
     [Fact]

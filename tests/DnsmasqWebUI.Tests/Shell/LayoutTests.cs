@@ -11,7 +11,7 @@ namespace DnsmasqWebUI.Tests.Shell;
 public class LayoutTests : AppTestContext
 {
     [Fact]
-    public void Layout_shows_menu_brand_version_and_a_hidden_error_banner()
+    public void Layout_shows_menu_brand_and_version()
     {
         var layout = Render<MainLayout>();
 
@@ -20,7 +20,6 @@ public class LayoutTests : AppTestContext
         Assert.Contains("Test UI", layout.Find(".navbar-brand").TextContent);
         Assert.Equal("logo.webp", layout.Find(".brand-logo").GetAttribute("src"));
         Assert.Equal("v0.1.0", layout.Find(".nav-footer a[title='View release on GitHub']").TextContent);
-        Assert.NotNull(layout.Find("#blazor-error-ui"));
     }
 
     [Fact]

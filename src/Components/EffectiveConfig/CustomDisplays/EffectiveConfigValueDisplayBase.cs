@@ -46,17 +46,3 @@ public abstract class EffectiveConfigValueDisplayBase : ComponentBase
 
     protected Task OnCommitRequested(FocusEventArgs e) => CommitRequested.InvokeAsync(e);
 }
-
-/// <summary>
-/// Base of the custom list displays; the field's edit state comes with the context.
-/// </summary>
-public abstract class EffectiveConfigMultiValueDisplayBase : ComponentBase
-{
-    [Parameter] public EffectiveConfigMultiDisplayContext Context { get; set; } = default!;
-
-    [Parameter] public EventCallback<IReadOnlyList<string>?> ValuesChanged { get; set; }
-
-    protected IReadOnlyList<ValueWithSource> EffectiveItems => Context.EffectiveItems;
-
-    protected Task NotifyValuesChanged(IReadOnlyList<string> values) => ValuesChanged.InvokeAsync(values);
-}

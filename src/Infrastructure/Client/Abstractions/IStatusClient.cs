@@ -10,19 +10,3 @@ public interface IStatusClient
 {
     Task<DnsmasqServiceStatus?> GetStatusAsync(CancellationToken ct = default);
 }
-
-/// <summary>
-/// The config files dnsmasq loads, in load order.
-/// </summary>
-public interface IConfigSetClient
-{
-    Task<DnsmasqConfigSet?> GetConfigSetAsync(CancellationToken ct = default);
-}
-
-/// <summary>
-/// Runs the configured reload command.
-/// </summary>
-public interface IReloadClient
-{
-    Task<ReloadResult> ReloadAsync(CancellationToken ct = default);
-}

@@ -13,14 +13,3 @@ public sealed class EffectiveConfigUiContext
     public required Func<EffectiveConfigEditCommittedArgs, Task> CommitFieldAsync { get; init; }
     public Func<string, string, Task>? RevertFieldAsync { get; init; }
 }
-
-/// <summary>
-/// A request to show (or, on mouse leave, to close) the help popover of an option label.
-/// </summary>
-public sealed class ConfigOptionHelpRequestEventArgs
-{
-    public string? HelpKey { get; init; }
-    public string? OptionLabel { get; init; }
-    public string? AnchorId { get; init; }
-    public bool IsLabelMouseLeave { get; init; }
-}

@@ -9,19 +9,6 @@ using DnsmasqWebUI.Models.DnsRecords;
 namespace DnsmasqWebUI.Infrastructure.Services.Dnsmasq.DnsRecords;
 
 /// <summary>
-/// Finds the codec of a DNS record option.
-/// </summary>
-public sealed class DnsRecordDirectiveCodecProvider(IEnumerable<IDnsRecordDirectiveCodec> codecs)
-    : IDnsRecordDirectiveCodecProvider, IApplicationSingleton
-{
-    private readonly IReadOnlyDictionary<string, IDnsRecordDirectiveCodec> _byOption =
-        codecs.ToDictionary(c => c.OptionName, StringComparer.Ordinal);
-
-    public IDnsRecordDirectiveCodec Get(string optionName) =>
-        _byOption.TryGetValue(optionName, out var codec) ? codec : throw new InvalidOperationException("No DNS record codec for " + optionName);
-}
-
-/// <summary>
 /// Builds the rows of every DNS record option from its draft-aware list, pairing each value with
 /// the line it was read from, and marks the issues the Status column describes: a value dnsmasq's
 /// syntax refuses, a duplicate line, an incomplete line, and a CNAME alias that is also a

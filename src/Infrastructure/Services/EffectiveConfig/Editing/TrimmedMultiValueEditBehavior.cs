@@ -15,13 +15,3 @@ public sealed class TrimmedMultiValueEditBehavior : IMultiValueEditBehavior
 
     public string? Normalize(string raw) => raw.Trim();
 }
-
-/// <summary>
-/// Checks one item of a repeatable option by the option's validation semantics.
-/// </summary>
-public sealed class MultiValueOptionValidator(string optionName, OptionValidationSemantics semantics, IOptionSemanticValidator validator)
-    : IMultiValueOptionValidator
-{
-    public string? ValidateItem(string? normalized, IReadOnlyList<string> current, int? editIndex = null) =>
-        validator.ValidateMultiItem(optionName, normalized, semantics);
-}

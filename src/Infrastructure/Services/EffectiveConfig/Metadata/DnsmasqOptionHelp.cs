@@ -37,20 +37,3 @@ public static partial class DnsmasqOptionHelp
     [GeneratedRegex(@"^\s*(?:-\S,\s+)?--\S+\s{2,}(?=\S)")]
     private static partial Regex DescriptionColumn();
 }
-
-/// <summary>
-/// The description dnsmasq --help gives an option; null when it has none.
-/// </summary>
-public static class DnsmasqOptionTooltips
-{
-    public static string? Get(string optionName) => DnsmasqOptionHelp.Find(optionName)?.Description;
-}
-
-/// <summary>
-/// The argument form dnsmasq --help gives an option (e.g. "&lt;integer&gt;"), as an input
-/// placeholder; null when it takes none.
-/// </summary>
-public static class DnsmasqOptionPlaceholders
-{
-    public static string? Get(string optionName) => DnsmasqOptionHelp.Find(optionName)?.Argument;
-}

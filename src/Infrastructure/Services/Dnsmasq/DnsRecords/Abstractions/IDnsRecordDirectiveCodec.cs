@@ -19,24 +19,3 @@ public interface IDnsRecordDirectiveCodec : IApplicationMultiSingleton
 
     string Serialize(DnsRecordRow row);
 }
-
-/// <summary>
-/// The codec of each DNS record option.
-/// </summary>
-public interface IDnsRecordDirectiveCodecProvider
-{
-    IDnsRecordDirectiveCodec Get(string optionName);
-}
-
-/// <summary>
-/// The rows of the DNS records page, and their filtering.
-/// </summary>
-public interface IDnsRecordsPageProjectionService
-{
-    /// <summary>One row per value of every record option, from the draft-aware lists.</summary>
-    IReadOnlyList<DnsRecordRow> BuildRows(DnsmasqServiceStatus status, Func<string, IReadOnlyList<string>> getEffectiveValues);
-
-    IReadOnlyList<DnsRecordRow> FilterRows(IReadOnlyList<DnsRecordRow> rows, DnsRecordsQueryState query);
-
-    IReadOnlyList<ConfigValueOccurrence> ProjectOccurrences(DnsmasqServiceStatus status, string optionName, IReadOnlyList<string> currentValues);
-}

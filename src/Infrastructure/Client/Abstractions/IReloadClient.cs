@@ -1,0 +1,12 @@
+using DnsmasqWebUI.Infrastructure.Services.Dnsmasq.Reload.Abstractions;
+using DnsmasqWebUI.Models.Dnsmasq;
+
+namespace DnsmasqWebUI.Infrastructure.Client.Abstractions;
+
+/// <summary>
+/// Runs the configured reload command.
+/// </summary>
+public interface IReloadClient
+{
+    Task<ReloadResult> ReloadAsync(CancellationToken ct = default);
+}

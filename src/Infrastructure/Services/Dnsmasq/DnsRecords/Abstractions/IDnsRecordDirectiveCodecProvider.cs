@@ -1,0 +1,14 @@
+using DnsmasqWebUI.Infrastructure.Services.Registration.Abstractions;
+using DnsmasqWebUI.Models.Dnsmasq;
+using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
+using DnsmasqWebUI.Models.DnsRecords;
+
+namespace DnsmasqWebUI.Infrastructure.Services.Dnsmasq.DnsRecords.Abstractions;
+
+/// <summary>
+/// The codec of each DNS record option.
+/// </summary>
+public interface IDnsRecordDirectiveCodecProvider
+{
+    IDnsRecordDirectiveCodec Get(string optionName);
+}
