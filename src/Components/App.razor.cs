@@ -1,9 +1,7 @@
 using DnsmasqWebUI.Components;
-using DnsmasqWebUI.Models.Config;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using Microsoft.Extensions.Options;
 using System.Reflection;
 
 namespace DnsmasqWebUI.Components;

@@ -1,5 +1,3 @@
-using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
-
 namespace DnsmasqWebUI.Models.DnsRecords;
 
 /// <summary>

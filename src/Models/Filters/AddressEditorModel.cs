@@ -1,6 +1,5 @@
 using System.Net;
 using DnsmasqWebUI.Infrastructure.Serialization.Parsers.Filters;
-using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
 
 namespace DnsmasqWebUI.Models.Filters;
 

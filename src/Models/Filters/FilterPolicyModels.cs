@@ -1,5 +1,3 @@
-using System.Net;
-using DnsmasqWebUI.Infrastructure.Serialization.Parsers.Filters;
 using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
 
 namespace DnsmasqWebUI.Models.Filters;

@@ -15,7 +15,7 @@ export function getAnchorRect(anchorId) {
 export function addScrollCloseListener(dotNetRef, anchorId) {
     const handler = (e) => {
         const anchor = document.getElementById(anchorId);
-        if (e.target === document || !anchor || e.target.contains(anchor)) {
+        if (!anchor || e.target.contains(anchor)) {
             dotNetRef.invokeMethodAsync('OnScrollClose').catch(() => { });
         }
     };

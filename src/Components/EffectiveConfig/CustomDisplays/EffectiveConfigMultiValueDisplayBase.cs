@@ -1,4 +1,3 @@
-using DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Abstractions;
 using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;

@@ -1,5 +1,4 @@
 using DnsmasqWebUI.Infrastructure.Services.Dnsmasq.Reload.Abstractions;
-using DnsmasqWebUI.Models.Dnsmasq;
 
 namespace DnsmasqWebUI.Infrastructure.Client.Abstractions;
 

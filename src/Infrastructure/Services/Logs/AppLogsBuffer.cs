@@ -1,6 +1,5 @@
 using DnsmasqWebUI.Infrastructure.Services.Logs.Abstractions;
 using DnsmasqWebUI.Infrastructure.Services.Registration.Abstractions;
-using Microsoft.Extensions.Logging;
 
 namespace DnsmasqWebUI.Infrastructure.Services.Logs;
 

@@ -1,5 +1,4 @@
 using DnsmasqWebUI.Infrastructure.Services.Logs.Abstractions;
-using DnsmasqWebUI.Infrastructure.Services.Registration.Abstractions;
 using Microsoft.Extensions.Logging;
 
 namespace DnsmasqWebUI.Infrastructure.Services.Logs;

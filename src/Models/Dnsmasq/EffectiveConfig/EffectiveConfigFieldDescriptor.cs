@@ -1,6 +1,4 @@
-using DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Editing.Abstractions;
 using DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Metadata;
-using DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Validation.Abstractions;
 using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig.Abstractions;
 
 namespace DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;

@@ -1,5 +1,3 @@
-using DnsmasqWebUI.Models.Hosts;
-
 namespace DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
 using DnsmasqWebUI.Models.DnsRecords;
 
 namespace DnsmasqWebUI.Infrastructure.Services.Dnsmasq.DnsRecords;

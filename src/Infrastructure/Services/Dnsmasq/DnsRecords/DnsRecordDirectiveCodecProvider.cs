@@ -1,9 +1,5 @@
 using DnsmasqWebUI.Infrastructure.Services.Dnsmasq.DnsRecords.Abstractions;
-using DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Metadata;
-using DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Validation.Abstractions;
 using DnsmasqWebUI.Infrastructure.Services.Registration.Abstractions;
-using DnsmasqWebUI.Models.Dnsmasq;
-using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
 using DnsmasqWebUI.Models.DnsRecords;
 
 namespace DnsmasqWebUI.Infrastructure.Services.Dnsmasq.DnsRecords;

@@ -1,6 +1,4 @@
 using DnsmasqWebUI.Models.Dnsmasq;
-using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
-using DnsmasqWebUI.Models.Hosts;
 
 namespace DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Abstractions;
 

@@ -1,4 +1,3 @@
-using DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Editing.Abstractions;
 using DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Metadata;
 using DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Validation.Abstractions;
 

@@ -1,6 +1,3 @@
-using System.Text.RegularExpressions;
-using DnsmasqWebUI.Infrastructure.Shell.Abstractions;
-
 namespace DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Metadata;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using DnsmasqWebUI.Infrastructure.Services.Registration.Abstractions;
-using DnsmasqWebUI.Models.Dnsmasq;
 using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
 using DnsmasqWebUI.Models.DnsRecords;
 

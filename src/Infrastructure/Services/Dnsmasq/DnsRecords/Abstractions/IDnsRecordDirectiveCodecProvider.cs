@@ -1,6 +1,3 @@
-using DnsmasqWebUI.Infrastructure.Services.Registration.Abstractions;
-using DnsmasqWebUI.Models.Dnsmasq;
-using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
 using DnsmasqWebUI.Models.DnsRecords;
 
 namespace DnsmasqWebUI.Infrastructure.Services.Dnsmasq.DnsRecords.Abstractions;
