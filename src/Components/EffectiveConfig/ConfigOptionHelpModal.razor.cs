@@ -41,7 +41,7 @@ public partial class ConfigOptionHelpModal : ComponentBase, IAsyncDisposable
         if (firstRender)
         {
             // The module can only be imported after the first render; until it loads, positioning
-            // leaves the style unchanged and no scroll listener is added.
+            // shows the popover where it is laid out and no scroll listener is added.
             _jsModule = await JSRuntime.InvokeAsyncSafe<IJSObjectReference>("import", default, "./js/config-option-help.js");
             _moduleLoaded = _jsModule is not null;
         }
@@ -148,8 +148,8 @@ public partial class ConfigOptionHelpModal : ComponentBase, IAsyncDisposable
 
     private async Task PositionUnderAnchorAsync()
     {
-        if (string.IsNullOrEmpty(AnchorId) || _jsModule is null) return;
-        var rect = await _jsModule.InvokeAsyncSafe<BoundingRect?>("getAnchorRect", AnchorId);
+        var rect = string.IsNullOrEmpty(AnchorId) || _jsModule is null ? null
+            : await _jsModule.InvokeAsyncSafe<BoundingRect?>("getAnchorRect", AnchorId);
         if (rect is not null)
         {
             // The popover sits 4 px below the anchor: an anchor bottom of 120 gives a top of
@@ -157,7 +157,7 @@ public partial class ConfigOptionHelpModal : ComponentBase, IAsyncDisposable
             const int gap = 4;
             var top = rect.Bottom + gap;
             var left = rect.Left;
-            _positionStyle = $"position: fixed; top: {top}px; left: {left}px; visibility: visible;";
+            _positionStyle = FormattableString.Invariant($"position: fixed; top: {top}px; left: {left}px; visibility: visible;");
         }
         else
             _positionStyle = "visibility: visible;";

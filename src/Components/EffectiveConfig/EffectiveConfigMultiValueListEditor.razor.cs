@@ -471,6 +471,8 @@ public class EffectiveConfigMultiValueListEditor : ComponentBase
         if (index < 0 || index >= list.Count) return;
         list.RemoveAt(index);
         _displayItems.RemoveAt(index);
+        // A row being edited below the removed one moves up with it.
+        if (_editingIndex > index) _editingIndex--;
         await OnValuesChanged.InvokeAsync(list);
         StateHasChanged();
     }

@@ -170,9 +170,9 @@ public class EffectiveConfigOptionItem : ComponentBase
 
     protected override void OnParametersSet()
     {
-        // Reset buffered input when leaving edit mode so stray text never leaks
-        // into the view-mode HTML.
-        if (DisplayMode != EffectiveConfigDisplayMode.Edit)
+        // Reset buffered input when leaving edit mode or this field so stray text never leaks
+        // into the view-mode HTML or the next edit.
+        if (DisplayMode != EffectiveConfigDisplayMode.Edit || !IsActive)
         {
             _editValue = null;
         }

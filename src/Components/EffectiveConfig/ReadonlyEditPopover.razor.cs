@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json.Serialization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -200,11 +201,13 @@ public class ReadonlyEditPopover : ComponentBase, IAsyncDisposable
             _positionStyle = "";
 
         // The position is measured on every render while visible, and StateHasChanged then applies
-        // it. This causes one extra render each time, which is how the popover follows the anchor.
+        // it when it moved. This causes one extra render, which is how the popover follows the anchor.
         if (Visible && _moduleLoaded && _jsModule is not null)
         {
+            var previousStyle = _positionStyle;
             await PositionUnderAnchorAsync();
-            StateHasChanged();
+            if (_positionStyle != previousStyle)
+                StateHasChanged();
         }
     }
 
@@ -262,7 +265,7 @@ public class ReadonlyEditPopover : ComponentBase, IAsyncDisposable
             const double gap = 4;
             var top = result.Bottom + gap;
             var left = result.Left;
-            _positionStyle = string.Format(VisiblePositionStyleFormat, top, left);
+            _positionStyle = string.Format(CultureInfo.InvariantCulture, VisiblePositionStyleFormat, top, left);
         }
         else
             _positionStyle = HiddenPositionStyle;

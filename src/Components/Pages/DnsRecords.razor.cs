@@ -7,6 +7,7 @@ using DnsmasqWebUI.Infrastructure.Client.Abstractions;
 using DnsmasqWebUI.Infrastructure.Services.Dnsmasq.DnsRecords;
 using DnsmasqWebUI.Infrastructure.Services.Dnsmasq.DnsRecords.Abstractions;
 using DnsmasqWebUI.Infrastructure.Services.EffectiveConfig.Abstractions;
+using DnsmasqWebUI.Infrastructure.Services.UI.Notifications.Abstractions;
 using DnsmasqWebUI.Models.Config;
 using DnsmasqWebUI.Models.Dnsmasq;
 using DnsmasqWebUI.Models.Dnsmasq.EffectiveConfig;
@@ -43,6 +44,7 @@ public class DnsRecords : ComponentBase, IAsyncDisposable
     [Inject] private IDnsRecordsPageProjectionService DnsRecordsProjection { get; set; } = default!;
     [Inject] private IEffectiveConfigPageEditor PageEditor { get; set; } = default!;
     [Inject] private IStatusClient StatusClient { get; set; } = default!;
+    [Inject] private INotificationService NotificationService { get; set; } = default!;
 
     private DnsmasqServiceStatus? _status;
     private IReadOnlyList<DnsRecordRow> _allRows = Array.Empty<DnsRecordRow>();
@@ -358,10 +360,11 @@ public class DnsRecords : ComponentBase, IAsyncDisposable
         }
 
         // The empty message appears only when both sections are visible (the All chip), both are
-        // empty, and no search or file filter is active. A filtered-to-nothing view shows no
-        // message, since it would wrongly say the configuration is empty.
+        // empty, and no search, file, read-only or warnings filter is active. A filtered-to-nothing
+        // view shows no message, since it would wrongly say the configuration is empty.
         if (CommonRows.Count == 0 && ShowCommonSection
             && AdvancedRows.Count == 0 && ShowAdvancedSection
+            && _query.ShowReadOnly && !_query.OnlyWithIssues
             && string.IsNullOrWhiteSpace(_query.Search)
             && string.IsNullOrWhiteSpace(_sourceFileFilter))
         {
@@ -955,8 +958,8 @@ public class DnsRecords : ComponentBase, IAsyncDisposable
     }
 
     /// <summary>
-    /// First load. On failure _status stays null, and the page keeps showing the loading
-    /// placeholder.
+    /// First load. On failure _status stays null, the page keeps showing the loading
+    /// placeholder and the error is shown as a notification.
     /// </summary>
     private async Task LoadAsync()
     {
@@ -967,8 +970,9 @@ public class DnsRecords : ComponentBase, IAsyncDisposable
             RebuildRows();
             SyncMxDraftsFromStatus();
         }
-        catch
+        catch (Exception ex)
         {
+            NotificationService.ShowError("Could not load the configuration: " + ex.Message);
         }
     }
 

@@ -855,7 +855,8 @@ alias, ipset, nftset, and connmark-allowlist lines tie DNS to rewriting or firew
     }
 
     /// <summary>
-    /// If the first load fails, _status stays null and the page keeps showing the loading spinner.
+    /// If the first load fails, _status stays null: the page keeps showing the loading spinner and
+    /// the error is shown as a notification.
     /// </summary>
     private async Task LoadAsync()
     {
@@ -866,9 +867,9 @@ alias, ipset, nftset, and connmark-allowlist lines tie DNS to rewriting or firew
             RebuildGroups();
             RebuildSourceBuilder();
         }
-        catch
+        catch (Exception ex)
         {
-            /* leave defaults; UI shows spinner */
+            NotificationService.ShowError("Could not load the configuration: " + ex.Message);
         }
     }
 }

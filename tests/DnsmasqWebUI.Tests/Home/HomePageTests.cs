@@ -9,6 +9,7 @@ using DnsmasqWebUI.Infrastructure.Services.UI.Notifications.Abstractions;
 using DnsmasqWebUI.Models.Config;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
+using System.Globalization;
 using System.Reflection;
 
 namespace DnsmasqWebUI.Tests.Home;
@@ -23,7 +24,7 @@ public class HomePageTests : PageTestContext
         File.WriteAllLines(MainConf, ["port=15397", "cache-size=500", $"log-facility={Root}/dnsmasq.log", $"conf-dir={Root}/conf.d", "conf-file=" + ManagedConf]);
         Directory.CreateDirectory(Path.Combine(Root, "conf.d"));
         File.WriteAllLines(Path.Combine(Root, "conf.d", "records.conf"), ["cname=gw.lan,router.lan"]);
-        File.WriteAllLines(ManagedConf, ["local-ttl=30"]);
+        File.WriteAllLines(ManagedConf, ["local-ttl=30", "log-queries"]);
         File.WriteAllLines(Path.Combine(Root, "dnsmasq.log"), Enumerable.Range(1, 30).Select(i => $"log line {i}"));
     }
 
@@ -42,6 +43,7 @@ public class HomePageTests : PageTestContext
         Assert.Contains("500", cacheSize.TextContent);
         Assert.Contains("readonly", cacheSize.TextContent);
         Assert.Contains("editable", page.FindAll("li.ec-field").Single(li => li.TextContent.Contains("local-ttl:")).TextContent);
+        Assert.StartsWith("On", page.FindAll("li.ec-field").Single(li => li.TextContent.Contains("log-queries:")).QuerySelector(".ec-field-value")!.TextContent);
     }
 
     [Fact]
@@ -86,15 +88,49 @@ public class HomePageTests : PageTestContext
     }
 
     [Fact]
-    public void Popovers_show_the_read_only_lines_and_the_option_help_of_dnsmasq()
+    public void Fields_open_at_their_value_and_an_edited_row_keeps_its_place_when_a_row_above_is_removed()
     {
-        using var app = new WebApplicationFactory<Program>().WithWebHostBuilder(b => b.UseSetting("Application:DnsmasqPath", DnsmasqPath));
+        File.WriteAllLines(ManagedConf, ["user=nobody", "log-queries", "domain=a.lan", "domain=b.lan", "domain=c.lan"]);
+        var page = Render<Dnsmasq>();
+        page.WaitForAssertion(() => Assert.Contains("Service configuration", page.Markup), TimeSpan.FromSeconds(10));
+        Act(page, () => page.Find("button[aria-label='Edit']").Click());
+        AngleSharp.Dom.IElement Row(string option) => page.FindAll("li.ec-field").Single(li => li.QuerySelector("strong")?.TextContent == option);
+        void Click(string option, string text, int index = 0) => Act(page, () => Row(option).QuerySelectorAll("button").Where(b => b.TextContent.Trim() == text).ElementAt(index).Click());
+
+        Click("user:", "editable");
+        Act(page, () => Row("user:").QuerySelector("input")!.Input("root"));
+        Click("user:", "cancel");
+        Click("user:", "editable");
+        Assert.Equal("nobody", Row("user:").QuerySelector("input")!.GetAttribute("value"));
+        Click("user:", "cancel");
+        Click("log-queries:", "editable");
+        Assert.Equal("on", Row("log-queries:").QuerySelector("select")!.GetAttribute("value"));
+        Click("log-queries:", "cancel");
+
+        Click("domain:", "editable");
+        Click("domain:", "editable", 1);
+        Click("domain:", "remove");
+        Act(page, () => Row("domain:").QuerySelector("input[placeholder^='e.g. home']")!.Input("d.lan"));
+        Click("domain:", "save");
+        Assert.Equal(new[] { "d.lan for all clients", "c.lan for all clients" }, Row("domain:").QuerySelectorAll(".ec-field-value-item").Select(e => e.TextContent));
+    }
+
+    [Fact]
+    public async Task Popovers_show_the_read_only_lines_and_the_option_help_of_dnsmasq_under_their_anchor()
+    {
+        await using var app = new WebApplicationFactory<Program>().WithWebHostBuilder(b => b.UseSetting("Application:DnsmasqPath", DnsmasqPath));
         Services.AddHttpClient("DnsmasqWebUI.Api", c => c.BaseAddress = app.Server.BaseAddress).ConfigurePrimaryHttpMessageHandler(() => app.Server.CreateHandler());
-        // The read-only popover measures its anchor after every render; unanswered, as from a slow
-        // browser, the measure waits instead of repeating at once.
-        var anchorRect = typeof(ReadonlyEditPopover).GetNestedType("BoundingRect", BindingFlags.NonPublic)!;
-        typeof(BunitJSInteropSetupExtensions).GetMethod("Setup", 1, [typeof(BunitJSInterop), typeof(string), typeof(InvocationMatcher)])!
-            .MakeGenericMethod(anchorRect).Invoke(null, [JSInterop.SetupModule("./js/config-option-help.js"), "getAnchorRect", (InvocationMatcher)(_ => true)]);
+        // Each popover measures its anchor at fractional coordinates, on a server whose culture
+        // writes a decimal comma.
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        var module = JSInterop.SetupModule("./js/config-option-help.js");
+        foreach (var popover in new[] { typeof(ReadonlyEditPopover), typeof(ConfigOptionHelpModal) })
+        {
+            var rect = popover.GetNestedType("BoundingRect", BindingFlags.NonPublic)!;
+            var measure = typeof(BunitJSInteropSetupExtensions).GetMethod("Setup", 1, [typeof(BunitJSInterop), typeof(string), typeof(InvocationMatcher)])!
+                .MakeGenericMethod(rect).Invoke(null, [module, "getAnchorRect", (InvocationMatcher)(_ => true)])!;
+            measure.GetType().GetMethod("SetResult")!.Invoke(measure, [Activator.CreateInstance(rect, 100.0, 30.25, 120.5, 50.0, 20.5)]);
+        }
         var page = Render<Dnsmasq>();
         page.WaitForAssertion(() => Assert.Contains("Service configuration", page.Markup));
         Act(page, () => page.Find("button[aria-label='Edit']").Click());
@@ -103,10 +139,16 @@ public class HomePageTests : PageTestContext
         Act(page, () => row().QuerySelectorAll("button").Single(b => b.TextContent.Trim() == "readonly").Click());
         page.WaitForAssertion(() => Assert.Contains($"sudo sed -i '2d' '{MainConf}'", page.Find("[id^='ec-readonly-popover-']").TextContent));
         Assert.Contains("cache-size=500", page.Find("[id^='ec-readonly-popover-']").TextContent);
+        page.WaitForAssertion(() => Assert.Contains("top: 124.5px; left: 30.25px; visibility: visible;", page.Find("[id^='ec-readonly-popover-']").GetAttribute("style")));
 
         Act(page, () => row().QuerySelector(".ec-field-label-help")!.Click());
         page.WaitForAssertion(() => Assert.Contains("--cache-size=<integer>", page.Find("[id^='config-option-help-popover-']").TextContent));
         Assert.Contains("Specify the size of the cache", page.Find("[id^='config-option-help-popover-']").TextContent);
+        page.WaitForAssertion(() => Assert.Contains("top: 124.5px; left: 30.25px; visibility: visible;", page.Find("[id^='config-option-help-popover-']").GetAttribute("style")));
+
+        // Without an anchor to measure, the help shows where it is laid out.
+        var help = Render<ConfigOptionHelpModal>(p => p.Add(m => m.Visible, true).Add(m => m.HelpKey, "port"));
+        help.WaitForAssertion(() => Assert.Equal("visibility: visible;", help.Find("[id^='config-option-help-popover-']").GetAttribute("style")));
     }
 
     [Fact]

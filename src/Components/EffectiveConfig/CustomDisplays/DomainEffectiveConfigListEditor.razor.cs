@@ -771,6 +771,8 @@ public class DomainEffectiveConfigListEditor : ComponentBase
         var values = _displayItems.Select(x => x.Value).ToList();
         values.RemoveAt(index);
         _displayItems.RemoveAt(index);
+        // A row being edited below the removed one moves up with it.
+        if (_editingIndex > index) _editingIndex--;
         await OnValuesChanged.InvokeAsync(values);
         StateHasChanged();
     }
