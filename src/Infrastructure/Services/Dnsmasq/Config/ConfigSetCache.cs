@@ -97,7 +97,7 @@ public sealed partial class ConfigSetCache : IConfigSetCache, IApplicationSingle
         var dhcpRelays = (IReadOnlyList<(string, ConfigValueSource)>)ParseOptionWithSource(paths, pathToLines, "dhcp-relay", managedFilePath);
         var dhcpCircuitIds = (IReadOnlyList<(string, ConfigValueSource)>)ParseOptionWithSource(paths, pathToLines, "dhcp-circuitid", managedFilePath);
         var dhcpRemoteIds = (IReadOnlyList<(string, ConfigValueSource)>)ParseOptionWithSource(paths, pathToLines, "dhcp-remoteid", managedFilePath);
-        var dhcpSubscridds = (IReadOnlyList<(string, ConfigValueSource)>)ParseOptionWithSource(paths, pathToLines, "dhcp-subscrid", managedFilePath);
+        var dhcpSubscrids = (IReadOnlyList<(string, ConfigValueSource)>)ParseOptionWithSource(paths, pathToLines, "dhcp-subscrid", managedFilePath);
         var dhcpProxies = (IReadOnlyList<(string, ConfigValueSource)>)ParseOptionWithSource(paths, pathToLines, "dhcp-proxy", managedFilePath);
         var tagIfs = (IReadOnlyList<(string, ConfigValueSource)>)ParseOptionWithSource(paths, pathToLines, "tag-if", managedFilePath);
         var bridgeInterfaces = (IReadOnlyList<(string, ConfigValueSource)>)ParseOptionWithSource(paths, pathToLines, "bridge-interface", managedFilePath);
@@ -215,14 +215,14 @@ public sealed partial class ConfigSetCache : IConfigSetCache, IApplicationSingle
         var stripSubnet = ((bool, ConfigValueSource))ParseOptionWithSource(paths, pathToLines, "strip-subnet", managedFilePath);
         var umbrella = ((string, ConfigValueSource))ParseOptionWithSource(paths, pathToLines, "umbrella", managedFilePath);
         // Both the do- and no- forms are read because they feed one shared source slot,
-        // noX20EncodeSource.
-        var noX20EncodeCand = ((bool, ConfigValueSource))ParseOptionWithSource(paths, pathToLines, "do-0x20-encode", managedFilePath);
+        // doX20EncodeSource.
+        var doX20Encode = ((bool, ConfigValueSource))ParseOptionWithSource(paths, pathToLines, "do-0x20-encode", managedFilePath);
         var noX20Encode = ((bool, ConfigValueSource))ParseOptionWithSource(paths, pathToLines, "no-0x20-encode", managedFilePath);
         // The no- form wins when both flags are set. Otherwise the do- form's source is used, and
         // null means neither flag was found. A source is picked only when its flag's bool is true,
         // so the order of these two checks decides which line the interface shows.
-        var noX20EncodeSource = noX20Encode.Item1 ? noX20Encode.Item2
-            : noX20EncodeCand.Item1 ? noX20EncodeCand.Item2
+        var doX20EncodeSource = noX20Encode.Item1 ? noX20Encode.Item2
+            : doX20Encode.Item1 ? doX20Encode.Item2
             : null;
         var conntrack = ((bool, ConfigValueSource))ParseOptionWithSource(paths, pathToLines, "conntrack", managedFilePath);
 
@@ -297,7 +297,7 @@ public sealed partial class ConfigSetCache : IConfigSetCache, IApplicationSingle
             dhcpRelays.Select(t => new ValueWithSource(t.Item1, t.Item2)).ToList(),
             dhcpCircuitIds.Select(t => new ValueWithSource(t.Item1, t.Item2)).ToList(),
             dhcpRemoteIds.Select(t => new ValueWithSource(t.Item1, t.Item2)).ToList(),
-            dhcpSubscridds.Select(t => new ValueWithSource(t.Item1, t.Item2)).ToList(),
+            dhcpSubscrids.Select(t => new ValueWithSource(t.Item1, t.Item2)).ToList(),
             dhcpProxies.Select(t => new ValueWithSource(t.Item1, t.Item2)).ToList(),
             tagIfs.Select(t => new ValueWithSource(t.Item1, t.Item2)).ToList(),
             bridgeInterfaces.Select(t => new ValueWithSource(t.Item1, t.Item2)).ToList(),
@@ -404,7 +404,7 @@ public sealed partial class ConfigSetCache : IConfigSetCache, IApplicationSingle
             addSubnet.Item2,
             stripSubnet.Item2,
             umbrella.Item2,
-            noX20EncodeSource,
+            doX20EncodeSource,
             conntrack.Item2
         );
     }
