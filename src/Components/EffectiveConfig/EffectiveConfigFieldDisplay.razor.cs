@@ -211,7 +211,7 @@ public class EffectiveConfigFieldDisplay : ComponentBase
                     // null.
                     builder.AddComponentParameter(80, "Source", isEditing ? multiContext.RowSource : null);
                     builder.AddComponentParameter(81, "OptionName", Descriptor.OptionName);
-                    builder.AddComponentParameter(82, "Value", (object)multiContext.EffectiveItems);
+                    builder.AddComponentParameter(82, "Value", multiContext.EffectiveItems);
                     builder.AddComponentParameter(83, "IsInteractive", IsEditMode);
                     builder.AddComponentParameter(84, "ShowEditableBadge", true);
                     builder.AddComponentParameter(85, "HasPendingChange", multiContext.HasPendingOrDraft);

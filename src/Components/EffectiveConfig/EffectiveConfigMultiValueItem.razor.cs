@@ -44,7 +44,7 @@ public class EffectiveConfigMultiValueItem : ComponentBase
         builder.AddComponentParameter(6, "AnchorId", ReadonlyBadgeAnchorId ?? "");
         builder.AddComponentParameter(7, "Source", Source);
         builder.AddComponentParameter(8, "OptionName", OptionName);
-        builder.AddComponentParameter(9, "Value", (object)Value);
+        builder.AddComponentParameter(9, "Value", Value);
         // The badge is interactive only in edit mode and only when a non-empty anchor id gives it
         // a popup slot to attach to.
         builder.AddComponentParameter(10, "IsInteractive", IsEditMode && !string.IsNullOrEmpty(ReadonlyBadgeAnchorId));

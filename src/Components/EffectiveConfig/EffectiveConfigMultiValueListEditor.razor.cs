@@ -176,7 +176,7 @@ public class EffectiveConfigMultiValueListEditor : ComponentBase
                     builder.AddComponentParameter(56, "AnchorId", anchorId);
                     builder.AddComponentParameter(57, "Source", item.Source);
                     builder.AddComponentParameter(58, "OptionName", OptionName);
-                    builder.AddComponentParameter(59, "Value", (object)rowValue);
+                    builder.AddComponentParameter(59, "Value", rowValue);
                     builder.AddComponentParameter(60, "IsInteractive", IsEditMode);
                     builder.AddComponentParameter(61, "ShowEditableBadge", !isReadOnly);
                     builder.AddComponentParameter(62, "EditableAsButton", !isReadOnly);

@@ -79,7 +79,7 @@ public class EffectiveConfigMultiValueRow : ComponentBase
             // otherwise it receives null, leaving per-item sources to the item badges.
             builder.AddComponentParameter(15, "Source", Context.IsActiveEditor ? Context.RowSource : null);
             builder.AddComponentParameter(16, "OptionName", Context.Descriptor.OptionName);
-            builder.AddComponentParameter(17, "Value", (object)Context.EffectiveItems);
+            builder.AddComponentParameter(17, "Value", Context.EffectiveItems);
             builder.AddComponentParameter(18, "IsInteractive", Context.IsEditMode);
             builder.AddComponentParameter(19, "ShowEditableBadge", Context.ShowEditableBadge);
             // Pending changes and unsaved drafts both mark the row as changed.

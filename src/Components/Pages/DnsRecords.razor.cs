@@ -935,8 +935,7 @@ public class DnsRecords : ComponentBase, IAsyncDisposable
     {
         try
         {
-            var status = await StatusClient.GetStatusAsync();
-            _status = status;
+            _status = await StatusClient.GetStatusAsync();
             RebuildRows();
             SyncMxDraftsFromStatus();
             await InvokeAsync(StateHasChanged);
@@ -965,8 +964,7 @@ public class DnsRecords : ComponentBase, IAsyncDisposable
     {
         try
         {
-            var status = await StatusClient.GetStatusAsync();
-            _status = status;
+            _status = await StatusClient.GetStatusAsync();
             RebuildRows();
             SyncMxDraftsFromStatus();
         }

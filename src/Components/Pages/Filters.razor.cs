@@ -842,8 +842,7 @@ alias, ipset, nftset, and connmark-allowlist lines tie DNS to rewriting or firew
     {
         try
         {
-            var status = await StatusClient.GetStatusAsync();
-            _status = status;
+            _status = await StatusClient.GetStatusAsync();
             RebuildGroups();
             RebuildSourceBuilder();
             await InvokeAsync(StateHasChanged);
@@ -862,8 +861,7 @@ alias, ipset, nftset, and connmark-allowlist lines tie DNS to rewriting or firew
     {
         try
         {
-            var status = await StatusClient.GetStatusAsync();
-            _status = status;
+            _status = await StatusClient.GetStatusAsync();
             RebuildGroups();
             RebuildSourceBuilder();
         }

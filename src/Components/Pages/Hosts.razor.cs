@@ -1031,8 +1031,7 @@ public partial class Hosts : ComponentBase, IAsyncDisposable
         _error = null;
         try
         {
-            var status = await StatusClient.GetStatusAsync();
-            _status = status;
+            _status = await StatusClient.GetStatusAsync();
 
             var baseline = await HostsClient.GetHostsAsync();
             _baselineManagedEntries = baseline.ToList();
