@@ -26,23 +26,23 @@ public class CopyableCodeLine : ComponentBase
         await JSRuntime.InvokeVoidAsyncSafe("copyToClipboard", CancellationToken.None, Text);
     }
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "d-flex align-items-center gap-1 " + CssClass);
-        __builder.OpenElement(2, "code");
-        __builder.AddAttribute(3, "class", "flex-grow-1 text-break " + CodeCssClass);
-        __builder.AddContent(4, Text);
-        __builder.CloseElement();
-        __builder.AddMarkupContent(5, "\n    ");
-        __builder.OpenElement(6, "button");
-        __builder.AddAttribute(7, "type", "button");
-        __builder.AddAttribute(8, "class", "btn btn-sm btn-outline-secondary py-0");
-        __builder.AddAttribute(9, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CopyAsync));
-        __builder.AddAttribute(10, "title", CopyTitle);
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "d-flex align-items-center gap-1 " + CssClass);
+        builder.OpenElement(2, "code");
+        builder.AddAttribute(3, "class", "flex-grow-1 text-break " + CodeCssClass);
+        builder.AddContent(4, Text);
+        builder.CloseElement();
+        builder.AddMarkupContent(5, "\n    ");
+        builder.OpenElement(6, "button");
+        builder.AddAttribute(7, "type", "button");
+        builder.AddAttribute(8, "class", "btn btn-sm btn-outline-secondary py-0");
+        builder.AddAttribute(9, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CopyAsync));
+        builder.AddAttribute(10, "title", CopyTitle);
         // The visible label is always "Copy"; CopyTitle only sets the hover tooltip.
-        __builder.AddMarkupContent(11, "<i class=\"bi bi-clipboard me-1\" aria-hidden=\"true\"></i>Copy");
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.AddMarkupContent(11, "<i class=\"bi bi-clipboard me-1\" aria-hidden=\"true\"></i>Copy");
+        builder.CloseElement();
+        builder.CloseElement();
     }
 }

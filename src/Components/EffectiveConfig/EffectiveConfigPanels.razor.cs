@@ -32,10 +32,10 @@ public class EffectiveConfigPanels : ComponentBase
         return searchable.Contains(term, StringComparison.OrdinalIgnoreCase);
     }
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "ec-sections small");
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "ec-sections small");
         var sections = EffectiveConfigViews.GetViewsForContext(Context);
 
         // Without a status no section has descriptors, so every section is skipped and only the
@@ -71,18 +71,18 @@ public class EffectiveConfigPanels : ComponentBase
             // the search is cleared.
             bool isOpen = filtering || IsSectionOpen(section.SectionId);
 
-            __builder.OpenComponent<EffectiveConfigSectionPanel>(2);
-            __builder.AddComponentParameter(3, "SectionId", section.SectionId);
-            __builder.AddComponentParameter(4, "Title", section.Title);
-            __builder.AddComponentParameter(5, "Descriptors", (IReadOnlyList<EffectiveConfigFieldDescriptor>)filteredDescriptors);
-            __builder.AddComponentParameter(6, "IsOpen", isOpen);
-            __builder.AddComponentParameter(7, "OnToggle", EventCallback.Factory.Create<string>(this, OnSectionToggle));
-            __builder.AddComponentParameter(8, "DisplayMode", IsEditMode ? EffectiveConfigDisplayMode.Edit : EffectiveConfigDisplayMode.Normal);
-            __builder.AddComponentParameter(9, "IsEditMode", IsEditMode);
-            __builder.AddComponentParameter(10, "ActiveFieldKey", ActiveFieldKey);
-            __builder.CloseComponent();
+            builder.OpenComponent<EffectiveConfigSectionPanel>(2);
+            builder.AddComponentParameter(3, "SectionId", section.SectionId);
+            builder.AddComponentParameter(4, "Title", section.Title);
+            builder.AddComponentParameter(5, "Descriptors", (IReadOnlyList<EffectiveConfigFieldDescriptor>)filteredDescriptors);
+            builder.AddComponentParameter(6, "IsOpen", isOpen);
+            builder.AddComponentParameter(7, "OnToggle", EventCallback.Factory.Create<string>(this, OnSectionToggle));
+            builder.AddComponentParameter(8, "DisplayMode", IsEditMode ? EffectiveConfigDisplayMode.Edit : EffectiveConfigDisplayMode.Normal);
+            builder.AddComponentParameter(9, "IsEditMode", IsEditMode);
+            builder.AddComponentParameter(10, "ActiveFieldKey", ActiveFieldKey);
+            builder.CloseComponent();
         }
 
-        __builder.CloseElement();
+        builder.CloseElement();
     }
 }

@@ -11,19 +11,19 @@ namespace DnsmasqWebUI.Components.EffectiveConfig;
 /// </summary>
 public class OptionStateBadge : ComponentBase
 {
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
 #pragma warning disable 219, 612, 618
         // A disabled capability outranks every other state, so an option that is both disabled and
         // read-only shows only "disabled", with the reason as its tooltip.
         if (IsCapabilityDisabled)
         {
-            __builder.OpenComponent<StatusBadge>(0);
-            __builder.AddComponentParameter(1, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ReadOnly));
-            __builder.AddComponentParameter(2, "Text", "disabled");
-            __builder.AddComponentParameter(3, "Title", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(CapabilityDisabledReason));
-            __builder.AddComponentParameter(4, "Class", "status-badge-inline");
-            __builder.CloseComponent();
+            builder.OpenComponent<StatusBadge>(0);
+            builder.AddComponentParameter(1, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ReadOnly));
+            builder.AddComponentParameter(2, "Text", "disabled");
+            builder.AddComponentParameter(3, "Title", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(CapabilityDisabledReason));
+            builder.AddComponentParameter(4, "Class", "status-badge-inline");
+            builder.CloseComponent();
             return;
         }
 
@@ -37,30 +37,30 @@ public class OptionStateBadge : ComponentBase
             // tooltip.
             if (IsInteractive && Ui != null)
             {
-                __builder.OpenComponent<StatusBadge>(5);
-                __builder.AddComponentParameter(6, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ReadOnly));
-                __builder.AddComponentParameter(7, "Text", "readonly");
-                __builder.AddComponentParameter(8, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                builder.OpenComponent<StatusBadge>(5);
+                builder.AddComponentParameter(6, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ReadOnly));
+                builder.AddComponentParameter(7, "Text", "readonly");
+                builder.AddComponentParameter(8, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
                 // AnchorId becomes the element id, and the click handler passes the same id,
                 // presumably so the popover can anchor to this badge. An empty AnchorId gives an
                 // empty id.
-                __builder.AddComponentParameter(9, "Id", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(AnchorId));
-                __builder.AddComponentParameter(10, "Title", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(readonlyTitle));
-                __builder.AddComponentParameter(11, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnReadonlyClick)));
+                builder.AddComponentParameter(9, "Id", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(AnchorId));
+                builder.AddComponentParameter(10, "Title", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(readonlyTitle));
+                builder.AddComponentParameter(11, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnReadonlyClick)));
                 // Leaving the badge schedules the popover close instead of closing it at once.
                 // This lets the pointer move from the badge into the popover.
-                __builder.AddComponentParameter(12, "OnMouseLeave", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnReadonlyMouseLeave)));
-                __builder.AddComponentParameter(13, "Class", "status-badge-inline");
-                __builder.CloseComponent();
+                builder.AddComponentParameter(12, "OnMouseLeave", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnReadonlyMouseLeave)));
+                builder.AddComponentParameter(13, "Class", "status-badge-inline");
+                builder.CloseComponent();
                 return;
             }
 
-            __builder.OpenComponent<StatusBadge>(14);
-            __builder.AddComponentParameter(15, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ReadOnly));
-            __builder.AddComponentParameter(16, "Text", "readonly");
-            __builder.AddComponentParameter(17, "Title", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(readonlyTitle));
-            __builder.AddComponentParameter(18, "Class", "status-badge-inline");
-            __builder.CloseComponent();
+            builder.OpenComponent<StatusBadge>(14);
+            builder.AddComponentParameter(15, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ReadOnly));
+            builder.AddComponentParameter(16, "Text", "readonly");
+            builder.AddComponentParameter(17, "Title", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(readonlyTitle));
+            builder.AddComponentParameter(18, "Class", "status-badge-inline");
+            builder.CloseComponent();
             return;
         }
 
@@ -75,67 +75,67 @@ public class OptionStateBadge : ComponentBase
                 // inline span.
                 if (IsActiveEditor)
                 {
-                    __builder.OpenElement(19, "span");
-                    __builder.AddAttribute(20, "class", "status-badge-inline");
-                    __builder.OpenComponent<StatusBadge>(21);
-                    __builder.AddComponentParameter(22, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ActionOk));
-                    __builder.AddComponentParameter(23, "Text", "ok");
-                    __builder.AddComponentParameter(24, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                    __builder.AddComponentParameter(25, "Title", "Apply this field change");
-                    __builder.AddComponentParameter(26, "AriaLabel", "Apply change");
+                    builder.OpenElement(19, "span");
+                    builder.AddAttribute(20, "class", "status-badge-inline");
+                    builder.OpenComponent<StatusBadge>(21);
+                    builder.AddComponentParameter(22, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ActionOk));
+                    builder.AddComponentParameter(23, "Text", "ok");
+                    builder.AddComponentParameter(24, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    builder.AddComponentParameter(25, "Title", "Apply this field change");
+                    builder.AddComponentParameter(26, "AriaLabel", "Apply change");
                     // Stopping blur on mousedown keeps the editor input focused, so a blur handler
                     // does not close the editor before the click reaches OnClick.
-                    __builder.AddComponentParameter(27, "PreventBlurOnMouseDown", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                    __builder.AddComponentParameter(28, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnConfirmClick)));
-                    __builder.CloseComponent();
-                    __builder.AddMarkupContent(29, "\n                ");
-                    __builder.OpenComponent<StatusBadge>(30);
-                    __builder.AddComponentParameter(31, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ActionCancel));
-                    __builder.AddComponentParameter(32, "Text", "cancel");
-                    __builder.AddComponentParameter(33, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                    __builder.AddComponentParameter(34, "Title", "Discard in-progress edits for this field");
-                    __builder.AddComponentParameter(35, "AriaLabel", "Cancel edit");
-                    __builder.AddComponentParameter(36, "PreventBlurOnMouseDown", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                    __builder.AddComponentParameter(37, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnCancelClick)));
-                    __builder.CloseComponent();
+                    builder.AddComponentParameter(27, "PreventBlurOnMouseDown", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    builder.AddComponentParameter(28, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnConfirmClick)));
+                    builder.CloseComponent();
+                    builder.AddMarkupContent(29, "\n                ");
+                    builder.OpenComponent<StatusBadge>(30);
+                    builder.AddComponentParameter(31, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ActionCancel));
+                    builder.AddComponentParameter(32, "Text", "cancel");
+                    builder.AddComponentParameter(33, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    builder.AddComponentParameter(34, "Title", "Discard in-progress edits for this field");
+                    builder.AddComponentParameter(35, "AriaLabel", "Cancel edit");
+                    builder.AddComponentParameter(36, "PreventBlurOnMouseDown", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    builder.AddComponentParameter(37, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnCancelClick)));
+                    builder.CloseComponent();
                     // Revert only makes sense when a pending change exists to remove, so it is
                     // hidden otherwise.
                     if (HasPendingChange)
                     {
-                        __builder.OpenComponent<StatusBadge>(38);
-                        __builder.AddComponentParameter(39, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ActionRevert));
-                        __builder.AddComponentParameter(40, "Text", "revert");
-                        __builder.AddComponentParameter(41, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                        __builder.AddComponentParameter(42, "Title", "Remove this field from pending changes");
-                        __builder.AddComponentParameter(43, "AriaLabel", "Revert pending change");
-                        __builder.AddComponentParameter(44, "PreventBlurOnMouseDown", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                        __builder.AddComponentParameter(45, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnRevertClick)));
-                        __builder.CloseComponent();
+                        builder.OpenComponent<StatusBadge>(38);
+                        builder.AddComponentParameter(39, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ActionRevert));
+                        builder.AddComponentParameter(40, "Text", "revert");
+                        builder.AddComponentParameter(41, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                        builder.AddComponentParameter(42, "Title", "Remove this field from pending changes");
+                        builder.AddComponentParameter(43, "AriaLabel", "Revert pending change");
+                        builder.AddComponentParameter(44, "PreventBlurOnMouseDown", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                        builder.AddComponentParameter(45, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnRevertClick)));
+                        builder.CloseComponent();
                     }
-                    __builder.CloseElement();
+                    builder.CloseElement();
                 }
                 else
                 {
-                    __builder.OpenComponent<StatusBadge>(46);
+                    builder.OpenComponent<StatusBadge>(46);
                     // Kind, Text and Title all switch on HasPendingChange together. Keep them in
                     // step so the badge never shows a mixed state.
-                    __builder.AddComponentParameter(47, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(HasPendingChange ? StatusBadgeKind.Pending : StatusBadgeKind.Editable));
-                    __builder.AddComponentParameter(48, "Text", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(HasPendingChange ? "pending" : "editable"));
-                    __builder.AddComponentParameter(49, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                    __builder.AddComponentParameter(50, "Title", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(HasPendingChange ? "Pending change" : "Edit this field"));
-                    __builder.AddComponentParameter(51, "AriaLabel", "Edit");
-                    __builder.AddComponentParameter(52, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnEditableClick)));
-                    __builder.AddComponentParameter(53, "Class", "status-badge-inline");
-                    __builder.CloseComponent();
+                    builder.AddComponentParameter(47, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(HasPendingChange ? StatusBadgeKind.Pending : StatusBadgeKind.Editable));
+                    builder.AddComponentParameter(48, "Text", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(HasPendingChange ? "pending" : "editable"));
+                    builder.AddComponentParameter(49, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    builder.AddComponentParameter(50, "Title", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(HasPendingChange ? "Pending change" : "Edit this field"));
+                    builder.AddComponentParameter(51, "AriaLabel", "Edit");
+                    builder.AddComponentParameter(52, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnEditableClick)));
+                    builder.AddComponentParameter(53, "Class", "status-badge-inline");
+                    builder.CloseComponent();
                 }
             }
             else
             {
-                __builder.OpenComponent<StatusBadge>(54);
-                __builder.AddComponentParameter(55, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.Editable));
-                __builder.AddComponentParameter(56, "Text", "editable");
-                __builder.AddComponentParameter(57, "Class", "status-badge-inline");
-                __builder.CloseComponent();
+                builder.OpenComponent<StatusBadge>(54);
+                builder.AddComponentParameter(55, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.Editable));
+                builder.AddComponentParameter(56, "Text", "editable");
+                builder.AddComponentParameter(57, "Class", "status-badge-inline");
+                builder.CloseComponent();
             }
         }
 #pragma warning restore 219, 612, 618

@@ -10,53 +10,53 @@ namespace DnsmasqWebUI.Components.EffectiveConfig;
 /// </summary>
 public class ReadonlyEditHint : ComponentBase
 {
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
 #pragma warning disable 219, 612, 618
         if (Source?.IsReadOnly == true)
         {
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "class", "ec-readonly-hint small text-muted mt-1");
-            __builder.OpenElement(2, "span");
-            __builder.AddAttribute(3, "class", "d-block");
-            __builder.AddContent(4, ReadonlyConfigCommandGenerator.GetEditFileHint(Source));
-            __builder.CloseElement();
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "ec-readonly-hint small text-muted mt-1");
+            builder.OpenElement(2, "span");
+            builder.AddAttribute(3, "class", "d-block");
+            builder.AddContent(4, ReadonlyConfigCommandGenerator.GetEditFileHint(Source));
+            builder.CloseElement();
 
             // Each command block is shown only when the generator produced non-empty text. An
             // empty result hides its block.
             if (!string.IsNullOrEmpty(_removeCommand))
             {
-                __builder.OpenElement(5, "div");
-                __builder.AddAttribute(6, "class", "mt-1");
-                __builder.OpenComponent<CopyableCodeLine>(7);
-                __builder.AddComponentParameter(8, "Text", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(_removeCommand));
-                __builder.AddComponentParameter(9, "CssClass", "small");
-                __builder.AddComponentParameter(10, "CodeCssClass", "small text-break");
-                __builder.AddComponentParameter(11, "CopyTitle", "Copy command");
-                __builder.CloseComponent();
-                __builder.CloseElement();
+                builder.OpenElement(5, "div");
+                builder.AddAttribute(6, "class", "mt-1");
+                builder.OpenComponent<CopyableCodeLine>(7);
+                builder.AddComponentParameter(8, "Text", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(_removeCommand));
+                builder.AddComponentParameter(9, "CssClass", "small");
+                builder.AddComponentParameter(10, "CodeCssClass", "small text-break");
+                builder.AddComponentParameter(11, "CopyTitle", "Copy command");
+                builder.CloseComponent();
+                builder.CloseElement();
             }
 
             // The override explanation and its copyable line appear together or not at all, both
             // keyed on a non-empty override line.
             if (!string.IsNullOrEmpty(_overrideLine))
             {
-                __builder.OpenElement(12, "span");
-                __builder.AddAttribute(13, "class", "d-block mt-1");
-                __builder.AddContent(14, ReadonlyConfigCommandGenerator.GetOverrideHint(OptionName, Value, ManagedFilePath));
-                __builder.CloseElement();
-                __builder.AddMarkupContent(15, "\n            ");
-                __builder.OpenElement(16, "div");
-                __builder.AddAttribute(17, "class", "mt-1");
-                __builder.OpenComponent<CopyableCodeLine>(18);
-                __builder.AddComponentParameter(19, "Text", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(_overrideLine));
-                __builder.AddComponentParameter(20, "CodeCssClass", "small");
-                __builder.AddComponentParameter(21, "CopyTitle", "Copy line");
-                __builder.CloseComponent();
-                __builder.CloseElement();
+                builder.OpenElement(12, "span");
+                builder.AddAttribute(13, "class", "d-block mt-1");
+                builder.AddContent(14, ReadonlyConfigCommandGenerator.GetOverrideHint(OptionName, Value, ManagedFilePath));
+                builder.CloseElement();
+                builder.AddMarkupContent(15, "\n            ");
+                builder.OpenElement(16, "div");
+                builder.AddAttribute(17, "class", "mt-1");
+                builder.OpenComponent<CopyableCodeLine>(18);
+                builder.AddComponentParameter(19, "Text", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(_overrideLine));
+                builder.AddComponentParameter(20, "CodeCssClass", "small");
+                builder.AddComponentParameter(21, "CopyTitle", "Copy line");
+                builder.CloseComponent();
+                builder.CloseElement();
             }
 
-            __builder.CloseElement();
+            builder.CloseElement();
         }
 #pragma warning restore 219, 612, 618
     }

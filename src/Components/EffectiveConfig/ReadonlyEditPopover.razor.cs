@@ -73,76 +73,76 @@ public class ReadonlyEditPopover : ComponentBase, IAsyncDisposable
     private string _removeCommand = "";
     private string _overrideLine = "";
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         if (!Visible || Source == null)
             return;
 
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "ec-readonly-popover");
-        __builder.AddAttribute(2, "id", _popoverId);
-        __builder.AddAttribute(3, "style", _positionStyle);
-        __builder.AddAttribute(4, "onmouseenter", EventCallback.Factory.Create<MouseEventArgs>(this, OnPopoverMouseEnter));
-        __builder.AddAttribute(5, "onmouseleave", EventCallback.Factory.Create<MouseEventArgs>(this, OnPopoverMouseLeave));
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "ec-readonly-popover");
+        builder.AddAttribute(2, "id", _popoverId);
+        builder.AddAttribute(3, "style", _positionStyle);
+        builder.AddAttribute(4, "onmouseenter", EventCallback.Factory.Create<MouseEventArgs>(this, OnPopoverMouseEnter));
+        builder.AddAttribute(5, "onmouseleave", EventCallback.Factory.Create<MouseEventArgs>(this, OnPopoverMouseLeave));
         // Scoped CSS attribute. It must match the component's stylesheet scope or the popover
         // styles stop applying.
-        __builder.AddAttribute(6, "b-i2x4d3wgqh");
-        __builder.OpenElement(7, "div");
-        __builder.AddAttribute(8, "class", "ec-readonly-popover-content");
-        __builder.AddAttribute(9, "b-i2x4d3wgqh");
-        __builder.OpenElement(10, "div");
-        __builder.AddAttribute(11, "class", "ec-readonly-popover-header");
-        __builder.AddAttribute(12, "b-i2x4d3wgqh");
-        __builder.OpenElement(13, "span");
-        __builder.AddAttribute(14, "class", "ec-readonly-popover-title");
-        __builder.AddAttribute(15, "b-i2x4d3wgqh");
-        __builder.AddContent(16, "Read-only: ");
-        __builder.AddContent(17, OptionName);
-        __builder.CloseElement();
-        __builder.CloseElement();
-        __builder.AddMarkupContent(18, "\n            ");
-        __builder.OpenElement(19, "div");
-        __builder.AddAttribute(20, "class", "ec-readonly-popover-body small");
-        __builder.AddAttribute(21, "b-i2x4d3wgqh");
-        __builder.OpenElement(22, "p");
-        __builder.AddAttribute(23, "class", "text-muted mb-2");
-        __builder.AddAttribute(24, "b-i2x4d3wgqh");
-        __builder.AddContent(25, ReadonlyConfigCommandGenerator.GetEditFileHint(Source));
-        __builder.CloseElement();
+        builder.AddAttribute(6, "b-i2x4d3wgqh");
+        builder.OpenElement(7, "div");
+        builder.AddAttribute(8, "class", "ec-readonly-popover-content");
+        builder.AddAttribute(9, "b-i2x4d3wgqh");
+        builder.OpenElement(10, "div");
+        builder.AddAttribute(11, "class", "ec-readonly-popover-header");
+        builder.AddAttribute(12, "b-i2x4d3wgqh");
+        builder.OpenElement(13, "span");
+        builder.AddAttribute(14, "class", "ec-readonly-popover-title");
+        builder.AddAttribute(15, "b-i2x4d3wgqh");
+        builder.AddContent(16, "Read-only: ");
+        builder.AddContent(17, OptionName);
+        builder.CloseElement();
+        builder.CloseElement();
+        builder.AddMarkupContent(18, "\n            ");
+        builder.OpenElement(19, "div");
+        builder.AddAttribute(20, "class", "ec-readonly-popover-body small");
+        builder.AddAttribute(21, "b-i2x4d3wgqh");
+        builder.OpenElement(22, "p");
+        builder.AddAttribute(23, "class", "text-muted mb-2");
+        builder.AddAttribute(24, "b-i2x4d3wgqh");
+        builder.AddContent(25, ReadonlyConfigCommandGenerator.GetEditFileHint(Source));
+        builder.CloseElement();
 
         // An empty command means none applies, so the copy line is left out and no empty code
         // block is shown.
         if (!string.IsNullOrEmpty(_removeCommand))
         {
-            __builder.OpenElement(26, "div");
-            __builder.AddAttribute(27, "class", "mb-2");
-            __builder.AddAttribute(28, "b-i2x4d3wgqh");
-            __builder.OpenComponent<CopyableCodeLine>(29);
-            __builder.AddComponentParameter(30, "Text", _removeCommand);
-            __builder.AddComponentParameter(31, "CodeCssClass", "small");
-            __builder.AddComponentParameter(32, "CopyTitle", "Copy command");
-            __builder.CloseComponent();
-            __builder.CloseElement();
+            builder.OpenElement(26, "div");
+            builder.AddAttribute(27, "class", "mb-2");
+            builder.AddAttribute(28, "b-i2x4d3wgqh");
+            builder.OpenComponent<CopyableCodeLine>(29);
+            builder.AddComponentParameter(30, "Text", _removeCommand);
+            builder.AddComponentParameter(31, "CodeCssClass", "small");
+            builder.AddComponentParameter(32, "CopyTitle", "Copy command");
+            builder.CloseComponent();
+            builder.CloseElement();
         }
 
         if (!string.IsNullOrEmpty(_overrideLine))
         {
-            __builder.OpenElement(33, "p");
-            __builder.AddAttribute(34, "class", "text-muted mb-1");
-            __builder.AddAttribute(35, "b-i2x4d3wgqh");
-            __builder.AddContent(36, ReadonlyConfigCommandGenerator.GetOverrideHint(OptionName, Value, ManagedFilePath));
-            __builder.CloseElement();
-            __builder.AddMarkupContent(37, "\n                    ");
-            __builder.OpenComponent<CopyableCodeLine>(38);
-            __builder.AddComponentParameter(39, "Text", _overrideLine);
-            __builder.AddComponentParameter(40, "CodeCssClass", "small");
-            __builder.AddComponentParameter(41, "CopyTitle", "Copy line");
-            __builder.CloseComponent();
+            builder.OpenElement(33, "p");
+            builder.AddAttribute(34, "class", "text-muted mb-1");
+            builder.AddAttribute(35, "b-i2x4d3wgqh");
+            builder.AddContent(36, ReadonlyConfigCommandGenerator.GetOverrideHint(OptionName, Value, ManagedFilePath));
+            builder.CloseElement();
+            builder.AddMarkupContent(37, "\n                    ");
+            builder.OpenComponent<CopyableCodeLine>(38);
+            builder.AddComponentParameter(39, "Text", _overrideLine);
+            builder.AddComponentParameter(40, "CodeCssClass", "small");
+            builder.AddComponentParameter(41, "CopyTitle", "Copy line");
+            builder.CloseComponent();
         }
 
-        __builder.CloseElement();
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.CloseElement();
+        builder.CloseElement();
+        builder.CloseElement();
     }
 
     protected override void OnParametersSet()

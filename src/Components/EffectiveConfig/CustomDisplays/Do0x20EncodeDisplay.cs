@@ -17,7 +17,7 @@ public class Do0x20EncodeDisplay : EffectiveConfigValueDisplayBase
     private ExplicitToggleState _stateAtActivation;
     private bool _wasActiveEditor;
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         if (IsActiveEditor)
         {
@@ -28,24 +28,24 @@ public class Do0x20EncodeDisplay : EffectiveConfigValueDisplayBase
             {
                 var state = GetState();
                 var isChecked = state == ExplicitToggleState.Enabled;
-                __builder.OpenElement(0, "div");
-                __builder.AddAttribute(1, "class", "form-check form-switch ec-effective-switch");
-                __builder.OpenElement(2, "input");
-                __builder.AddAttribute(3, "type", "checkbox");
-                __builder.AddAttribute(4, "class", "form-check-input");
-                __builder.AddAttribute(5, "checked", isChecked);
-                __builder.AddAttribute(6, "aria-label", "Enable " + Descriptor.OptionName);
-                __builder.AddAttribute(7, "title", "Set " + Descriptor.OptionName);
-                __builder.AddAttribute(8, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnCheckedChange));
-                __builder.AddAttribute(9, "onfocusout", EventCallback.Factory.Create<FocusEventArgs>(this, OnCommitRequested));
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.OpenElement(0, "div");
+                builder.AddAttribute(1, "class", "form-check form-switch ec-effective-switch");
+                builder.OpenElement(2, "input");
+                builder.AddAttribute(3, "type", "checkbox");
+                builder.AddAttribute(4, "class", "form-check-input");
+                builder.AddAttribute(5, "checked", isChecked);
+                builder.AddAttribute(6, "aria-label", "Enable " + Descriptor.OptionName);
+                builder.AddAttribute(7, "title", "Set " + Descriptor.OptionName);
+                builder.AddAttribute(8, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnCheckedChange));
+                builder.AddAttribute(9, "onfocusout", EventCallback.Factory.Create<FocusEventArgs>(this, OnCommitRequested));
+                builder.CloseElement();
+                builder.CloseElement();
                 return;
             }
         }
 
         // Both Default and Disabled show as "Disabled". Only an explicit Enabled shows as on.
-        __builder.AddContent(10, GetState() == ExplicitToggleState.Enabled ? "Enabled" : "Disabled");
+        builder.AddContent(10, GetState() == ExplicitToggleState.Enabled ? "Enabled" : "Disabled");
     }
 
     private ExplicitToggleState GetState()

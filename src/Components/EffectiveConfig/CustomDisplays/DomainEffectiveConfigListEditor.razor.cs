@@ -101,14 +101,14 @@ public class DomainEffectiveConfigListEditor : ComponentBase
         }
     }
     
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "ec-field-value ec-field-value-multi ec-domain-rule-editor");
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "ec-field-value ec-field-value-multi ec-domain-rule-editor");
         // Stops clicks inside the editor from reaching click handlers on enclosing elements.
-        __builder.AddEventStopPropagationAttribute(2, "onclick", true);
-        __builder.OpenElement(3, "ol");
-        __builder.AddAttribute(4, "class", "ec-field-value-list ec-domain-rule-list");
+        builder.AddEventStopPropagationAttribute(2, "onclick", true);
+        builder.OpenElement(3, "ol");
+        builder.AddAttribute(4, "class", "ec-field-value-list ec-domain-rule-list");
         if (_displayItems.Count > 0)
         {
             for (var i = 0; i < _displayItems.Count; i++)
@@ -124,158 +124,158 @@ public class DomainEffectiveConfigListEditor : ComponentBase
                 // A read-only row never enters edit mode, even if _editingIndex points at it.
                 var isEditing   = _editingIndex == rowIndex && !isReadOnly;
 
-                __builder.OpenElement(5, "li");
-                __builder.AddAttribute(6, "class", "ec-domain-rule-row " + (isEditing ? "ec-domain-rule-row-editing" : ""));
+                builder.OpenElement(5, "li");
+                builder.AddAttribute(6, "class", "ec-domain-rule-row " + (isEditing ? "ec-domain-rule-row-editing" : ""));
                 // Keys come from the row position, so they shift after a remove. They must stay
                 // distinct from AddItemKey.
-                __builder.SetKey(anchorBase);
-                __builder.OpenElement(7, "div");
-                __builder.AddAttribute(8, "class", "ec-domain-rule-row-body");
+                builder.SetKey(anchorBase);
+                builder.OpenElement(7, "div");
+                builder.AddAttribute(8, "class", "ec-domain-rule-row-body");
                 if (isEditing)
                 {
-                    __builder.OpenElement(9, "div");
-                    __builder.AddAttribute(10, "class", "ec-domain-rule-form");
-                    RenderDraftFields(__builder, anchorBase);
-                    __builder.OpenElement(11, "div");
-                    __builder.AddAttribute(12, "class", "ec-domain-rule-actions");
-                    __builder.OpenComponent<StatusBadge>(13);
-                    __builder.AddComponentParameter(14, "Kind", StatusBadgeKind.ActionOk);
-                    __builder.AddComponentParameter(15, "Text", "save");
-                    __builder.AddComponentParameter(16, "Clickable", true);
-                    __builder.AddComponentParameter(17, "Title", "Apply change");
-                    __builder.AddComponentParameter(18, "AriaLabel", "Apply change");
-                    __builder.AddComponentParameter(19, "PreventBlurOnMouseDown", true);
-                    __builder.AddComponentParameter(20, "OnClick", EventCallback.Factory.Create(this, () => SaveEdit(rowIndex)));
-                    __builder.AddComponentParameter(21, "Class", "status-badge-inline");
-                    __builder.CloseComponent();
-                    __builder.AddMarkupContent(22, "\n");
-                    __builder.OpenComponent<StatusBadge>(23);
-                    __builder.AddComponentParameter(24, "Kind", StatusBadgeKind.ActionCancel);
-                    __builder.AddComponentParameter(25, "Text", "cancel");
-                    __builder.AddComponentParameter(26, "Clickable", true);
-                    __builder.AddComponentParameter(27, "Title", "Discard edit");
-                    __builder.AddComponentParameter(28, "AriaLabel", "Cancel edit");
-                    __builder.AddComponentParameter(29, "PreventBlurOnMouseDown", true);
-                    __builder.AddComponentParameter(30, "OnClick", EventCallback.Factory.Create(this, CancelInline));
-                    __builder.AddComponentParameter(31, "Class", "status-badge-inline");
-                    __builder.CloseComponent();
-                    __builder.CloseElement();
-                    __builder.CloseElement();
+                    builder.OpenElement(9, "div");
+                    builder.AddAttribute(10, "class", "ec-domain-rule-form");
+                    RenderDraftFields(builder, anchorBase);
+                    builder.OpenElement(11, "div");
+                    builder.AddAttribute(12, "class", "ec-domain-rule-actions");
+                    builder.OpenComponent<StatusBadge>(13);
+                    builder.AddComponentParameter(14, "Kind", StatusBadgeKind.ActionOk);
+                    builder.AddComponentParameter(15, "Text", "save");
+                    builder.AddComponentParameter(16, "Clickable", true);
+                    builder.AddComponentParameter(17, "Title", "Apply change");
+                    builder.AddComponentParameter(18, "AriaLabel", "Apply change");
+                    builder.AddComponentParameter(19, "PreventBlurOnMouseDown", true);
+                    builder.AddComponentParameter(20, "OnClick", EventCallback.Factory.Create(this, () => SaveEdit(rowIndex)));
+                    builder.AddComponentParameter(21, "Class", "status-badge-inline");
+                    builder.CloseComponent();
+                    builder.AddMarkupContent(22, "\n");
+                    builder.OpenComponent<StatusBadge>(23);
+                    builder.AddComponentParameter(24, "Kind", StatusBadgeKind.ActionCancel);
+                    builder.AddComponentParameter(25, "Text", "cancel");
+                    builder.AddComponentParameter(26, "Clickable", true);
+                    builder.AddComponentParameter(27, "Title", "Discard edit");
+                    builder.AddComponentParameter(28, "AriaLabel", "Cancel edit");
+                    builder.AddComponentParameter(29, "PreventBlurOnMouseDown", true);
+                    builder.AddComponentParameter(30, "OnClick", EventCallback.Factory.Create(this, CancelInline));
+                    builder.AddComponentParameter(31, "Class", "status-badge-inline");
+                    builder.CloseComponent();
+                    builder.CloseElement();
+                    builder.CloseElement();
                 }
                 else
                 {
-                    __builder.OpenElement(32, "div");
-                    __builder.AddAttribute(33, "class", "ec-domain-rule-summary");
-                    __builder.OpenElement(34, "span");
-                    __builder.AddAttribute(35, "class", "ec-field-value-item");
-                    __builder.AddContent(36, DisplayLine(rowValue));
-                    __builder.CloseElement();
+                    builder.OpenElement(32, "div");
+                    builder.AddAttribute(33, "class", "ec-domain-rule-summary");
+                    builder.OpenElement(34, "span");
+                    builder.AddAttribute(35, "class", "ec-field-value-item");
+                    builder.AddContent(36, DisplayLine(rowValue));
+                    builder.CloseElement();
                     // The raw config text is shown under the summary only when the summary differs
                     // from it.
                     if (!string.Equals(DomainRuleFields.FormatSummary(rowValue), rowValue, StringComparison.Ordinal))
                     {
-                        __builder.OpenElement(37, "code");
-                        __builder.AddAttribute(38, "class", "text-muted small");
-                        __builder.AddContent(39, rowValue);
-                        __builder.CloseElement();
+                        builder.OpenElement(37, "code");
+                        builder.AddAttribute(38, "class", "text-muted small");
+                        builder.AddContent(39, rowValue);
+                        builder.CloseElement();
                     }
-                    __builder.OpenElement(40, "span");
-                    __builder.AddAttribute(41, "class", "status-badge-inline");
-                    __builder.OpenComponent<OptionStateBadge>(42);
-                    __builder.AddComponentParameter(43, "AnchorId", anchorBase);
-                    __builder.AddComponentParameter(44, "Source", item.Source);
-                    __builder.AddComponentParameter(45, "OptionName", OptionName);
-                    __builder.AddComponentParameter(46, "Value", rowValue);
-                    __builder.AddComponentParameter(47, "IsInteractive", IsEditMode);
-                    __builder.AddComponentParameter(48, "ShowEditableBadge", !isReadOnly);
-                    __builder.AddComponentParameter(49, "EditableAsButton", !isReadOnly);
+                    builder.OpenElement(40, "span");
+                    builder.AddAttribute(41, "class", "status-badge-inline");
+                    builder.OpenComponent<OptionStateBadge>(42);
+                    builder.AddComponentParameter(43, "AnchorId", anchorBase);
+                    builder.AddComponentParameter(44, "Source", item.Source);
+                    builder.AddComponentParameter(45, "OptionName", OptionName);
+                    builder.AddComponentParameter(46, "Value", rowValue);
+                    builder.AddComponentParameter(47, "IsInteractive", IsEditMode);
+                    builder.AddComponentParameter(48, "ShowEditableBadge", !isReadOnly);
+                    builder.AddComponentParameter(49, "EditableAsButton", !isReadOnly);
                     // A read-only row gets the default callback, so its badge cannot start an
                     // edit.
-                    __builder.AddComponentParameter(50, "OnEditableClickRequested", isReadOnly ? default(EventCallback) : EventCallback.Factory.Create(this, () =>
+                    builder.AddComponentParameter(50, "OnEditableClickRequested", isReadOnly ? default(EventCallback) : EventCallback.Factory.Create(this, () =>
                     {
                         BeginEdit(rowIndex, rowValue);
                         return Task.CompletedTask;
                     }));
-                    __builder.CloseComponent();
+                    builder.CloseComponent();
                     if (!isReadOnly)
                     {
-                        __builder.OpenComponent<StatusBadge>(51);
-                        __builder.AddComponentParameter(52, "Kind", StatusBadgeKind.ActionRevert);
-                        __builder.AddComponentParameter(53, "Text", "remove");
-                        __builder.AddComponentParameter(54, "Clickable", true);
-                        __builder.AddComponentParameter(55, "Title", "Remove this value");
-                        __builder.AddComponentParameter(56, "AriaLabel", "Remove");
-                        __builder.AddComponentParameter(57, "PreventBlurOnMouseDown", true);
-                        __builder.AddComponentParameter(58, "OnClick", EventCallback.Factory.Create(this, () => RemoveAt(rowIndex)));
-                        __builder.AddComponentParameter(59, "Class", "status-badge-inline");
-                        __builder.CloseComponent();
+                        builder.OpenComponent<StatusBadge>(51);
+                        builder.AddComponentParameter(52, "Kind", StatusBadgeKind.ActionRevert);
+                        builder.AddComponentParameter(53, "Text", "remove");
+                        builder.AddComponentParameter(54, "Clickable", true);
+                        builder.AddComponentParameter(55, "Title", "Remove this value");
+                        builder.AddComponentParameter(56, "AriaLabel", "Remove");
+                        builder.AddComponentParameter(57, "PreventBlurOnMouseDown", true);
+                        builder.AddComponentParameter(58, "OnClick", EventCallback.Factory.Create(this, () => RemoveAt(rowIndex)));
+                        builder.AddComponentParameter(59, "Class", "status-badge-inline");
+                        builder.CloseComponent();
                     }
-                    __builder.CloseElement();
-                    __builder.CloseElement();
+                    builder.CloseElement();
+                    builder.CloseElement();
                 }
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.CloseElement();
+                builder.CloseElement();
             }
         }
         else if (!AllowAddManagedValue)
         {
             // The "(none)" row appears only when adding is disallowed. Otherwise the add row fills
             // the empty list.
-            __builder.AddMarkupContent(60, "<li class=\"ec-multi-list-row ec-multi-list-empty-hint\"><span class=\"text-muted\">(none)</span></li>");
+            builder.AddMarkupContent(60, "<li class=\"ec-multi-list-row ec-multi-list-empty-hint\"><span class=\"text-muted\">(none)</span></li>");
         }
 
         if (AllowAddManagedValue)
         {
-            __builder.OpenElement(61, "li");
-            __builder.AddAttribute(62, "class", "ec-multi-list-row ec-multi-list-add-item " + (_addingNew ? "ec-multi-list-row-with-controls" : ""));
-            __builder.SetKey(AddItemKey);
+            builder.OpenElement(61, "li");
+            builder.AddAttribute(62, "class", "ec-multi-list-row ec-multi-list-add-item " + (_addingNew ? "ec-multi-list-row-with-controls" : ""));
+            builder.SetKey(AddItemKey);
             if (_addingNew)
             {
-                __builder.OpenElement(63, "div");
-                __builder.AddAttribute(64, "class", "ec-domain-rule-form");
-                RenderDraftFields(__builder, "domain-add");
-                __builder.OpenElement(65, "div");
-                __builder.AddAttribute(66, "class", "ec-domain-rule-actions");
-                __builder.OpenComponent<StatusBadge>(67);
-                __builder.AddComponentParameter(68, "Kind", StatusBadgeKind.ActionOk);
-                __builder.AddComponentParameter(69, "Text", "add");
-                __builder.AddComponentParameter(70, "Clickable", true);
-                __builder.AddComponentParameter(71, "Title", "Add this value");
-                __builder.AddComponentParameter(72, "AriaLabel", "Add");
-                __builder.AddComponentParameter(73, "PreventBlurOnMouseDown", true);
-                __builder.AddComponentParameter(74, "OnClick", EventCallback.Factory.Create(this, SaveNew));
-                __builder.AddComponentParameter(75, "Class", "status-badge-inline");
-                __builder.CloseComponent();
-                __builder.AddMarkupContent(76, "\n");
-                __builder.OpenComponent<StatusBadge>(77);
-                __builder.AddComponentParameter(78, "Kind", StatusBadgeKind.ActionCancel);
-                __builder.AddComponentParameter(79, "Text", "cancel");
-                __builder.AddComponentParameter(80, "Clickable", true);
-                __builder.AddComponentParameter(81, "Title", "Discard");
-                __builder.AddComponentParameter(82, "AriaLabel", "Cancel");
-                __builder.AddComponentParameter(83, "PreventBlurOnMouseDown", true);
-                __builder.AddComponentParameter(84, "OnClick", EventCallback.Factory.Create(this, CancelInline));
-                __builder.AddComponentParameter(85, "Class", "status-badge-inline");
-                __builder.CloseComponent();
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.OpenElement(63, "div");
+                builder.AddAttribute(64, "class", "ec-domain-rule-form");
+                RenderDraftFields(builder, "domain-add");
+                builder.OpenElement(65, "div");
+                builder.AddAttribute(66, "class", "ec-domain-rule-actions");
+                builder.OpenComponent<StatusBadge>(67);
+                builder.AddComponentParameter(68, "Kind", StatusBadgeKind.ActionOk);
+                builder.AddComponentParameter(69, "Text", "add");
+                builder.AddComponentParameter(70, "Clickable", true);
+                builder.AddComponentParameter(71, "Title", "Add this value");
+                builder.AddComponentParameter(72, "AriaLabel", "Add");
+                builder.AddComponentParameter(73, "PreventBlurOnMouseDown", true);
+                builder.AddComponentParameter(74, "OnClick", EventCallback.Factory.Create(this, SaveNew));
+                builder.AddComponentParameter(75, "Class", "status-badge-inline");
+                builder.CloseComponent();
+                builder.AddMarkupContent(76, "\n");
+                builder.OpenComponent<StatusBadge>(77);
+                builder.AddComponentParameter(78, "Kind", StatusBadgeKind.ActionCancel);
+                builder.AddComponentParameter(79, "Text", "cancel");
+                builder.AddComponentParameter(80, "Clickable", true);
+                builder.AddComponentParameter(81, "Title", "Discard");
+                builder.AddComponentParameter(82, "AriaLabel", "Cancel");
+                builder.AddComponentParameter(83, "PreventBlurOnMouseDown", true);
+                builder.AddComponentParameter(84, "OnClick", EventCallback.Factory.Create(this, CancelInline));
+                builder.AddComponentParameter(85, "Class", "status-badge-inline");
+                builder.CloseComponent();
+                builder.CloseElement();
+                builder.CloseElement();
             }
             else
             {
-                __builder.OpenComponent<StatusBadge>(86);
-                __builder.AddComponentParameter(87, "Kind", StatusBadgeKind.Editable);
-                __builder.AddComponentParameter(88, "Text", "add item");
-                __builder.AddComponentParameter(89, "Clickable", true);
-                __builder.AddComponentParameter(90, "Title", "Add a new value");
-                __builder.AddComponentParameter(91, "AriaLabel", "Add item");
-                __builder.AddComponentParameter(92, "OnClick", EventCallback.Factory.Create(this, BeginAdd));
-                __builder.AddComponentParameter(93, "Class", "status-badge-inline ec-multi-list-add-btn");
-                __builder.CloseComponent();
+                builder.OpenComponent<StatusBadge>(86);
+                builder.AddComponentParameter(87, "Kind", StatusBadgeKind.Editable);
+                builder.AddComponentParameter(88, "Text", "add item");
+                builder.AddComponentParameter(89, "Clickable", true);
+                builder.AddComponentParameter(90, "Title", "Add a new value");
+                builder.AddComponentParameter(91, "AriaLabel", "Add item");
+                builder.AddComponentParameter(92, "OnClick", EventCallback.Factory.Create(this, BeginAdd));
+                builder.AddComponentParameter(93, "Class", "status-badge-inline ec-multi-list-add-btn");
+                builder.CloseComponent();
             }
-            __builder.CloseElement();
+            builder.CloseElement();
         }
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.CloseElement();
+        builder.CloseElement();
     }
 
     private void RenderDraftFields(RenderTreeBuilder builder, string idBase)

@@ -23,29 +23,29 @@ public class DomainMultiValueDisplay : EffectiveConfigMultiValueDisplayBase
     /// </summary>
     private EffectiveMultiValueConfigFieldDescriptor? _multiDesc => Context.Descriptor as EffectiveMultiValueConfigFieldDescriptor;
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         if (Context.IsActiveEditor)
         {
-            __builder.OpenComponent<DomainEffectiveConfigListEditor>(0);
-            __builder.AddComponentParameter(1, "SourceItems", EffectiveItems);
-            __builder.AddComponentParameter(2, "OptionName", Context.Descriptor.OptionName);
-            __builder.AddComponentParameter(3, "ReadonlyBadgeAnchorIdBase", _anchorBase);
-            __builder.AddComponentParameter(4, "IsEditMode", Context.IsEditMode);
+            builder.OpenComponent<DomainEffectiveConfigListEditor>(0);
+            builder.AddComponentParameter(1, "SourceItems", EffectiveItems);
+            builder.AddComponentParameter(2, "OptionName", Context.Descriptor.OptionName);
+            builder.AddComponentParameter(3, "ReadonlyBadgeAnchorIdBase", _anchorBase);
+            builder.AddComponentParameter(4, "IsEditMode", Context.IsEditMode);
             // A managed value can be added only in edit mode, the same condition as IsEditMode.
-            __builder.AddComponentParameter(5, "AllowAddManagedValue", Context.IsEditMode);
-            __builder.AddComponentParameter(6, "FieldKey", Context.FieldKey);
-            __builder.AddComponentParameter(7, "Behavior", _multiDesc?.Behavior);
-            __builder.AddComponentParameter(8, "Validator", _multiDesc?.Validator);
-            __builder.AddComponentParameter(9, "OnValuesChanged", EventCallback.Factory.Create<IReadOnlyList<string>>(this, NotifyValuesChanged));
-            __builder.CloseComponent();
+            builder.AddComponentParameter(5, "AllowAddManagedValue", Context.IsEditMode);
+            builder.AddComponentParameter(6, "FieldKey", Context.FieldKey);
+            builder.AddComponentParameter(7, "Behavior", _multiDesc?.Behavior);
+            builder.AddComponentParameter(8, "Validator", _multiDesc?.Validator);
+            builder.AddComponentParameter(9, "OnValuesChanged", EventCallback.Factory.Create<IReadOnlyList<string>>(this, NotifyValuesChanged));
+            builder.CloseComponent();
             return;
         }
 
-        __builder.OpenElement(10, "div");
-        __builder.AddAttribute(11, "class", "ec-field-value ec-field-value-multi");
-        __builder.OpenElement(12, "ol");
-        __builder.AddAttribute(13, "class", "ec-field-value-list");
+        builder.OpenElement(10, "div");
+        builder.AddAttribute(11, "class", "ec-field-value ec-field-value-multi");
+        builder.OpenElement(12, "ol");
+        builder.AddAttribute(13, "class", "ec-field-value-list");
         if (Context.EffectiveItems.Count > 0)
         {
             // The index is added to the base to give each item its own anchor id, for example
@@ -53,26 +53,26 @@ public class DomainMultiValueDisplay : EffectiveConfigMultiValueDisplayBase
             foreach (var (item, index) in Context.EffectiveItems.Select((item, index) => (item, index)))
             {
                 var anchorId = $"{_anchorBase}-{index}";
-                __builder.OpenElement(14, "li");
-                __builder.OpenComponent<EffectiveConfigMultiValueItem>(15);
-                __builder.AddComponentParameter(16, "Value", item.Value);
-                __builder.AddComponentParameter(17, "DisplayValue", DomainRuleFields.FormatSummary(item.Value));
-                __builder.AddComponentParameter(18, "Source", item.Source);
-                __builder.AddComponentParameter(19, "OptionName", Context.Descriptor.OptionName);
-                __builder.AddComponentParameter(20, "IsEditMode", Context.IsEditMode);
-                __builder.AddComponentParameter(21, "ReadonlyBadgeAnchorId", anchorId);
-                __builder.AddComponentParameter(22, "FieldKey", Context.FieldKey);
-                __builder.CloseComponent();
-                __builder.CloseElement();
+                builder.OpenElement(14, "li");
+                builder.OpenComponent<EffectiveConfigMultiValueItem>(15);
+                builder.AddComponentParameter(16, "Value", item.Value);
+                builder.AddComponentParameter(17, "DisplayValue", DomainRuleFields.FormatSummary(item.Value));
+                builder.AddComponentParameter(18, "Source", item.Source);
+                builder.AddComponentParameter(19, "OptionName", Context.Descriptor.OptionName);
+                builder.AddComponentParameter(20, "IsEditMode", Context.IsEditMode);
+                builder.AddComponentParameter(21, "ReadonlyBadgeAnchorId", anchorId);
+                builder.AddComponentParameter(22, "FieldKey", Context.FieldKey);
+                builder.CloseComponent();
+                builder.CloseElement();
             }
         }
         else
         {
             // An empty list still shows one placeholder item, so the list never renders with no
             // rows.
-            __builder.AddMarkupContent(23, "<li class=\"ec-multi-list-empty-hint\"><span class=\"text-muted\">(none)</span></li>");
+            builder.AddMarkupContent(23, "<li class=\"ec-multi-list-empty-hint\"><span class=\"text-muted\">(none)</span></li>");
         }
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.CloseElement();
+        builder.CloseElement();
     }
 }

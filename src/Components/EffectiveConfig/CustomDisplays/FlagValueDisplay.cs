@@ -12,7 +12,7 @@ public class FlagValueDisplay : EffectiveConfigValueDisplayBase
     /// <summary>
     /// When editing a source that is not read-only it shows a switch. Otherwise it shows text.
     /// </summary>
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         if (IsActiveEditor)
         {
@@ -22,25 +22,25 @@ public class FlagValueDisplay : EffectiveConfigValueDisplayBase
                 var rawValue = GetEffectiveDisplayValue();
                 // Any value that is not a bool, including null, counts as unchecked.
                 var isChecked = rawValue is bool b && b;
-                __builder.OpenElement(0, "div");
-                __builder.AddAttribute(1, "class", "form-check form-switch ec-effective-switch");
-                __builder.OpenElement(2, "input");
-                __builder.AddAttribute(3, "type", "checkbox");
-                __builder.AddAttribute(4, "class", "form-check-input");
-                __builder.AddAttribute(5, "checked", isChecked);
-                __builder.AddAttribute(6, "aria-label", $"Enable {Descriptor.OptionName}");
-                __builder.AddAttribute(7, "title", $"Set {Descriptor.OptionName}");
-                __builder.AddAttribute(8, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnCheckedChange));
-                __builder.AddAttribute(9, "onfocusout", EventCallback.Factory.Create<FocusEventArgs>(this, OnCommitRequested));
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.OpenElement(0, "div");
+                builder.AddAttribute(1, "class", "form-check form-switch ec-effective-switch");
+                builder.OpenElement(2, "input");
+                builder.AddAttribute(3, "type", "checkbox");
+                builder.AddAttribute(4, "class", "form-check-input");
+                builder.AddAttribute(5, "checked", isChecked);
+                builder.AddAttribute(6, "aria-label", $"Enable {Descriptor.OptionName}");
+                builder.AddAttribute(7, "title", $"Set {Descriptor.OptionName}");
+                builder.AddAttribute(8, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnCheckedChange));
+                builder.AddAttribute(9, "onfocusout", EventCallback.Factory.Create<FocusEventArgs>(this, OnCommitRequested));
+                builder.CloseElement();
+                builder.CloseElement();
                 return;
             }
         }
 
         // The text view uses the same rule: only a true bool shows as Enabled.
         var isOn = GetEffectiveDisplayValue() is bool b2 && b2;
-        __builder.AddContent(10, isOn ? "Enabled" : "Disabled");
+        builder.AddContent(10, isOn ? "Enabled" : "Disabled");
     }
 
     private async Task OnCheckedChange(ChangeEventArgs e)
