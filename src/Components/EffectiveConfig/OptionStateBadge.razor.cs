@@ -13,15 +13,14 @@ public class OptionStateBadge : ComponentBase
 {
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
-#pragma warning disable 219, 612, 618
         // A disabled capability outranks every other state, so an option that is both disabled and
         // read-only shows only "disabled", with the reason as its tooltip.
         if (IsCapabilityDisabled)
         {
             builder.OpenComponent<StatusBadge>(0);
-            builder.AddComponentParameter(1, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ReadOnly));
+            builder.AddComponentParameter(1, "Kind", StatusBadgeKind.ReadOnly);
             builder.AddComponentParameter(2, "Text", "disabled");
-            builder.AddComponentParameter(3, "Title", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(CapabilityDisabledReason));
+            builder.AddComponentParameter(3, "Title", CapabilityDisabledReason);
             builder.AddComponentParameter(4, "Class", "status-badge-inline");
             builder.CloseComponent();
             return;
@@ -38,27 +37,27 @@ public class OptionStateBadge : ComponentBase
             if (IsInteractive && Ui != null)
             {
                 builder.OpenComponent<StatusBadge>(5);
-                builder.AddComponentParameter(6, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ReadOnly));
+                builder.AddComponentParameter(6, "Kind", StatusBadgeKind.ReadOnly);
                 builder.AddComponentParameter(7, "Text", "readonly");
-                builder.AddComponentParameter(8, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                builder.AddComponentParameter(8, "Clickable", true);
                 // AnchorId becomes the element id, and the click handler passes the same id,
                 // presumably so the popover can anchor to this badge. An empty AnchorId gives an
                 // empty id.
-                builder.AddComponentParameter(9, "Id", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(AnchorId));
-                builder.AddComponentParameter(10, "Title", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(readonlyTitle));
-                builder.AddComponentParameter(11, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnReadonlyClick)));
+                builder.AddComponentParameter(9, "Id", AnchorId);
+                builder.AddComponentParameter(10, "Title", readonlyTitle);
+                builder.AddComponentParameter(11, "OnClick", EventCallback.Factory.Create(this, OnReadonlyClick));
                 // Leaving the badge schedules the popover close instead of closing it at once.
                 // This lets the pointer move from the badge into the popover.
-                builder.AddComponentParameter(12, "OnMouseLeave", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnReadonlyMouseLeave)));
+                builder.AddComponentParameter(12, "OnMouseLeave", EventCallback.Factory.Create(this, OnReadonlyMouseLeave));
                 builder.AddComponentParameter(13, "Class", "status-badge-inline");
                 builder.CloseComponent();
                 return;
             }
 
             builder.OpenComponent<StatusBadge>(14);
-            builder.AddComponentParameter(15, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ReadOnly));
+            builder.AddComponentParameter(15, "Kind", StatusBadgeKind.ReadOnly);
             builder.AddComponentParameter(16, "Text", "readonly");
-            builder.AddComponentParameter(17, "Title", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(readonlyTitle));
+            builder.AddComponentParameter(17, "Title", readonlyTitle);
             builder.AddComponentParameter(18, "Class", "status-badge-inline");
             builder.CloseComponent();
             return;
@@ -78,38 +77,38 @@ public class OptionStateBadge : ComponentBase
                     builder.OpenElement(19, "span");
                     builder.AddAttribute(20, "class", "status-badge-inline");
                     builder.OpenComponent<StatusBadge>(21);
-                    builder.AddComponentParameter(22, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ActionOk));
+                    builder.AddComponentParameter(22, "Kind", StatusBadgeKind.ActionOk);
                     builder.AddComponentParameter(23, "Text", "ok");
-                    builder.AddComponentParameter(24, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    builder.AddComponentParameter(24, "Clickable", true);
                     builder.AddComponentParameter(25, "Title", "Apply this field change");
                     builder.AddComponentParameter(26, "AriaLabel", "Apply change");
                     // Stopping blur on mousedown keeps the editor input focused, so a blur handler
                     // does not close the editor before the click reaches OnClick.
-                    builder.AddComponentParameter(27, "PreventBlurOnMouseDown", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                    builder.AddComponentParameter(28, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnConfirmClick)));
+                    builder.AddComponentParameter(27, "PreventBlurOnMouseDown", true);
+                    builder.AddComponentParameter(28, "OnClick", EventCallback.Factory.Create(this, OnConfirmClick));
                     builder.CloseComponent();
                     builder.AddMarkupContent(29, "\n                ");
                     builder.OpenComponent<StatusBadge>(30);
-                    builder.AddComponentParameter(31, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ActionCancel));
+                    builder.AddComponentParameter(31, "Kind", StatusBadgeKind.ActionCancel);
                     builder.AddComponentParameter(32, "Text", "cancel");
-                    builder.AddComponentParameter(33, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                    builder.AddComponentParameter(33, "Clickable", true);
                     builder.AddComponentParameter(34, "Title", "Discard in-progress edits for this field");
                     builder.AddComponentParameter(35, "AriaLabel", "Cancel edit");
-                    builder.AddComponentParameter(36, "PreventBlurOnMouseDown", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                    builder.AddComponentParameter(37, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnCancelClick)));
+                    builder.AddComponentParameter(36, "PreventBlurOnMouseDown", true);
+                    builder.AddComponentParameter(37, "OnClick", EventCallback.Factory.Create(this, OnCancelClick));
                     builder.CloseComponent();
                     // Revert only makes sense when a pending change exists to remove, so it is
                     // hidden otherwise.
                     if (HasPendingChange)
                     {
                         builder.OpenComponent<StatusBadge>(38);
-                        builder.AddComponentParameter(39, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.ActionRevert));
+                        builder.AddComponentParameter(39, "Kind", StatusBadgeKind.ActionRevert);
                         builder.AddComponentParameter(40, "Text", "revert");
-                        builder.AddComponentParameter(41, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+                        builder.AddComponentParameter(41, "Clickable", true);
                         builder.AddComponentParameter(42, "Title", "Remove this field from pending changes");
                         builder.AddComponentParameter(43, "AriaLabel", "Revert pending change");
-                        builder.AddComponentParameter(44, "PreventBlurOnMouseDown", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                        builder.AddComponentParameter(45, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnRevertClick)));
+                        builder.AddComponentParameter(44, "PreventBlurOnMouseDown", true);
+                        builder.AddComponentParameter(45, "OnClick", EventCallback.Factory.Create(this, OnRevertClick));
                         builder.CloseComponent();
                     }
                     builder.CloseElement();
@@ -119,12 +118,12 @@ public class OptionStateBadge : ComponentBase
                     builder.OpenComponent<StatusBadge>(46);
                     // Kind, Text and Title all switch on HasPendingChange together. Keep them in
                     // step so the badge never shows a mixed state.
-                    builder.AddComponentParameter(47, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(HasPendingChange ? StatusBadgeKind.Pending : StatusBadgeKind.Editable));
-                    builder.AddComponentParameter(48, "Text", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(HasPendingChange ? "pending" : "editable"));
-                    builder.AddComponentParameter(49, "Clickable", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-                    builder.AddComponentParameter(50, "Title", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(HasPendingChange ? "Pending change" : "Edit this field"));
+                    builder.AddComponentParameter(47, "Kind", HasPendingChange ? StatusBadgeKind.Pending : StatusBadgeKind.Editable);
+                    builder.AddComponentParameter(48, "Text", HasPendingChange ? "pending" : "editable");
+                    builder.AddComponentParameter(49, "Clickable", true);
+                    builder.AddComponentParameter(50, "Title", HasPendingChange ? "Pending change" : "Edit this field");
                     builder.AddComponentParameter(51, "AriaLabel", "Edit");
-                    builder.AddComponentParameter(52, "OnClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, OnEditableClick)));
+                    builder.AddComponentParameter(52, "OnClick", EventCallback.Factory.Create(this, OnEditableClick));
                     builder.AddComponentParameter(53, "Class", "status-badge-inline");
                     builder.CloseComponent();
                 }
@@ -132,13 +131,12 @@ public class OptionStateBadge : ComponentBase
             else
             {
                 builder.OpenComponent<StatusBadge>(54);
-                builder.AddComponentParameter(55, "Kind", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<DnsmasqWebUI.Components.Shared.StatusBadgeKind>(StatusBadgeKind.Editable));
+                builder.AddComponentParameter(55, "Kind", StatusBadgeKind.Editable);
                 builder.AddComponentParameter(56, "Text", "editable");
                 builder.AddComponentParameter(57, "Class", "status-badge-inline");
                 builder.CloseComponent();
             }
         }
-#pragma warning restore 219, 612, 618
     }
 
     [Parameter]

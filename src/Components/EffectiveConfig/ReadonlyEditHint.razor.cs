@@ -12,7 +12,6 @@ public class ReadonlyEditHint : ComponentBase
 {
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
-#pragma warning disable 219, 612, 618
         if (Source?.IsReadOnly == true)
         {
             builder.OpenElement(0, "div");
@@ -29,7 +28,7 @@ public class ReadonlyEditHint : ComponentBase
                 builder.OpenElement(5, "div");
                 builder.AddAttribute(6, "class", "mt-1");
                 builder.OpenComponent<CopyableCodeLine>(7);
-                builder.AddComponentParameter(8, "Text", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(_removeCommand));
+                builder.AddComponentParameter(8, "Text", _removeCommand);
                 builder.AddComponentParameter(9, "CssClass", "small");
                 builder.AddComponentParameter(10, "CodeCssClass", "small text-break");
                 builder.AddComponentParameter(11, "CopyTitle", "Copy command");
@@ -49,7 +48,7 @@ public class ReadonlyEditHint : ComponentBase
                 builder.OpenElement(16, "div");
                 builder.AddAttribute(17, "class", "mt-1");
                 builder.OpenComponent<CopyableCodeLine>(18);
-                builder.AddComponentParameter(19, "Text", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(_overrideLine));
+                builder.AddComponentParameter(19, "Text", _overrideLine);
                 builder.AddComponentParameter(20, "CodeCssClass", "small");
                 builder.AddComponentParameter(21, "CopyTitle", "Copy line");
                 builder.CloseComponent();
@@ -58,7 +57,6 @@ public class ReadonlyEditHint : ComponentBase
 
             builder.CloseElement();
         }
-#pragma warning restore 219, 612, 618
     }
 
     [Parameter]
