@@ -38,7 +38,7 @@ public class NotificationHost : ComponentBase, IDisposable
             builder.AddComponentParameter(7, nameof(NotificationToast.Message), toast.Message);
             builder.AddComponentParameter(8, nameof(NotificationToast.AutoDismissMs), 4500);
             builder.AddComponentParameter(9, nameof(NotificationToast.OnDismissRequested),
-                EventCallback.Factory.Create<int>(this, new Func<int, Task>(Dismiss)));
+                EventCallback.Factory.Create<int>(this, Dismiss));
             // Keying by Id keeps each toast instance, and its running auto-dismiss timer, tied to
             // its own notification when others are added or removed.
             builder.SetKey(toast.Id);

@@ -71,7 +71,7 @@ public class NotificationToast : ComponentBase
         builder.AddAttribute(17, "type", "button");
         builder.AddAttribute(18, "class", "notification-toast-dismiss");
         builder.AddAttribute(19, "aria-label", "Dismiss");
-        builder.AddAttribute(20, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(Dismiss)));
+        builder.AddAttribute(20, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, Dismiss));
         builder.AddAttribute(21, ScopeAttribute);
         builder.AddMarkupContent(22, "×");
         builder.CloseElement();
