@@ -74,7 +74,7 @@ public class EffectiveConfigPanels : ComponentBase
             builder.OpenComponent<EffectiveConfigSectionPanel>(2);
             builder.AddComponentParameter(3, "SectionId", section.SectionId);
             builder.AddComponentParameter(4, "Title", section.Title);
-            builder.AddComponentParameter(5, "Descriptors", (IReadOnlyList<EffectiveConfigFieldDescriptor>)filteredDescriptors);
+            builder.AddComponentParameter(5, "Descriptors", filteredDescriptors);
             builder.AddComponentParameter(6, "IsOpen", isOpen);
             builder.AddComponentParameter(7, "OnToggle", EventCallback.Factory.Create<string>(this, OnSectionToggle));
             builder.AddComponentParameter(8, "DisplayMode", IsEditMode ? EffectiveConfigDisplayMode.Edit : EffectiveConfigDisplayMode.Normal);

@@ -41,7 +41,7 @@ public class OptionStateBadge : ComponentBase
                 builder.AddComponentParameter(7, "Text", "readonly");
                 builder.AddComponentParameter(8, "Clickable", true);
                 // AnchorId becomes the element id, and the click handler passes the same id,
-                // presumably so the popover can anchor to this badge. An empty AnchorId gives an
+                // so the popover anchors to this badge. An empty AnchorId gives an
                 // empty id.
                 builder.AddComponentParameter(9, "Id", AnchorId);
                 builder.AddComponentParameter(10, "Title", readonlyTitle);
