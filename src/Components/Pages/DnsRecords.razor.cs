@@ -27,7 +27,7 @@ namespace DnsmasqWebUI.Components.Pages;
 /// method never collides with another.
 /// </summary>
 [Route("/dns-records")]
-[__PrivateComponentRenderMode]
+[InteractiveServerRenderMode]
 public class DnsRecords : ComponentBase, IAsyncDisposable
 {
     private const string MxDefaultsSectionHelpText =
@@ -76,11 +76,9 @@ public class DnsRecords : ComponentBase, IAsyncDisposable
 
     private string AppTitle => AppOptions.Value.EffectiveTitle;
 
-    private sealed class __PrivateComponentRenderModeAttribute : RenderModeAttribute
+    private sealed class InteractiveServerRenderModeAttribute : RenderModeAttribute
     {
-        private static IComponentRenderMode ModeImpl => RenderMode.InteractiveServer;
-
-        public override IComponentRenderMode Mode => ModeImpl;
+        public override IComponentRenderMode Mode => RenderMode.InteractiveServer;
     }
 
     private static readonly (string Label, DnsRecordsUiFamily Value)[] UiFamilyChips =

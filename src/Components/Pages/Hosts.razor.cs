@@ -18,7 +18,7 @@ using Microsoft.Extensions.Options;
 
 namespace DnsmasqWebUI.Components.Pages;
 
-[Microsoft.AspNetCore.Components.Route("/hosts")]
+[Route("/hosts")]
 public partial class Hosts : ComponentBase, IAsyncDisposable
 {
     private const string EffectiveNamesHelpText =
